@@ -1,0 +1,1 @@
+public class RobotDB21 : RobotVehicleAbs {}

@@ -1,0 +1,1 @@
+public class RobotDD24 : RobotVehicleAbs {}

@@ -1,0 +1,1 @@
+public class RobotWT18 : RobotWatchtowerAbs {}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class MarkerTextBehavior : MarkerBehavior {
+    private Camera mainCamera;
+
+    private void Start() {
+        this.type = MarkerEntity.MarkerType.TEXT;
+        this.mainCamera = Camera.main;
+    }
+
+    private void Update() {
+        if (this.mainCamera == null) return;
+        this.transform.LookAt(this.mainCamera.transform);
+        this.transform.localRotation *= Quaternion.Euler(0, 180, 0);
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MarkerTrajectoryBehavior : MarkerBehavior {
+    private void Start() {
+        this.type = MarkerEntity.MarkerType.TRAJECTORY;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AppManager : MonoBehaviour
+{
+    void OnApplicationQuit(){
+        T2Profiler.Print();
+    }
+}

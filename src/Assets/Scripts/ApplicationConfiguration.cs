@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+[Serializable]
+public class ApplicationConfiguration
+{
+    public string mapName;
+
+    public string mapLocation = System.IO.Path.Combine(Application.dataPath, "Resources", "Maps");
+
+    public int startStep = 0;
+
+    public int stopStep = -1;
+
+    public int frameRate = 60;
+
+    public bool showTutorial = true;
+
+    public static ApplicationConfiguration FromJson(string json)
+    {
+        return JsonUtility.FromJson<ApplicationConfiguration>(json);
+    }
+
+    public static ApplicationConfiguration FromURL(string url)
+    {
+        AppConsole.LogInfo($"URL: {url}");
+        String qs = url.Substring(url.IndexOf("?") + 1);
+        AppConsole.LogInfo($"\tQuery String: {qs}");
+        var p = qs.Split('&').Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p[1]);
+        AppConsole.LogInfo($"\tParameters[{p.Count}]: " + string.Join(", ", p.Keys));
+
+        if (p.TryGetValue("config", out string b64Config))
+        {
+            AppConsole.LogInfo($"\tBase64 Configuration: {b64Config}");
+            var jsonConfig = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(b64Config));
+            AppConsole.LogInfo($"\tJSON Configuration: {jsonConfig}");
+            return ApplicationConfiguration.FromJson(jsonConfig);
+        }
+        else
+        {
+            var config = new ApplicationConfiguration();
+
+            if (!p.ContainsKey("map_name"))
+            {
+                AppConsole.LogError("The 'map_name' parameter is missing from the URL query string.");
+                return null;
+            }
+            config.mapName = p["map_name"];
+            if (p.TryGetValue("map_location", out string mapLocation))
+            {
+                config.mapLocation = mapLocation;
+            }
+            if (p.TryGetValue("start_step", out string rtp) && !int.TryParse(rtp, out config.startStep))
+            {
+                AppConsole.LogError("The 'start_step' parameter is not a valid integer.");
+            }
+            if (p.TryGetValue("stop_step", out string stp) && !int.TryParse(stp, out config.stopStep))
+            {
+                AppConsole.LogError("The 'stop_step' parameter is not a valid integer.");
+            }
+            if (p.TryGetValue("frame_rate", out string fmr) && !int.TryParse(fmr, out config.frameRate))
+            {
+                AppConsole.LogError("The 'frame_rate' parameter is not a valid integer.");
+            }
+            if (p.TryGetValue("show_tutorial", out string st) && !bool.TryParse(st.ToTitle(), out config.showTutorial))
+            {
+                AppConsole.LogError("The 'show_tutorial' parameter is not a valid boolean.");
+            }
+
+            return config;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.UIElements;
+
+public class AssemblyInstruction
+{
+    public string text;
+}
+
+public class AssemblyInstructionsEntity : MapEntityAbs
+{
+    public AssemblyInstruction[] Infos { get; set; }
+    public AssemblyInstruction[] Warnings { get; set; }
+    public AssemblyInstruction[] Dangers { get; set; }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class SandboxDuckiebotSceneLoader : SandboxMainSceneLoader
+{
+    // Start is called before the first frame update
+    private void Start()
+    {
+        base.Start();
+    }
+}

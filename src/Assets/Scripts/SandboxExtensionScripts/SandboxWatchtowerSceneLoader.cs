@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SandboxWatchtowerSceneLoader : SandboxMainSceneLoader
+{
+
+    // Start is called before the first frame update
+    private void Start()
+    {
+        base.Start();
+    }
+}

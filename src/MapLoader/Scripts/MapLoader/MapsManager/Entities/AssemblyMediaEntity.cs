@@ -1,0 +1,3 @@
+public class AssemblyMediaEntity : MapEntityAbs {
+    public string[] Images { get; set; }
+}

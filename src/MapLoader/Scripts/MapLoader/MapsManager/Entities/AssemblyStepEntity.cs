@@ -1,0 +1,3 @@
+public class AssemblyStepEntity : MapEntityAbs {
+    public string Title { get; set; }
+}

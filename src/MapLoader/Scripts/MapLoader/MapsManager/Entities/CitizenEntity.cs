@@ -1,0 +1,3 @@
+public class CitizenEntity : MapEntityAbs {
+    public const string prefabID = "Duckie/Citizen";
+}

@@ -1,0 +1,3 @@
+public class EngineConfiguration : MapEntityAbs {
+    public App.EngineMode Mode { get; set; }
+}

@@ -1,0 +1,3 @@
+public class FrozenFrameEntity : MapEntityAbs {
+    public bool Frozen { get; set; }
+}

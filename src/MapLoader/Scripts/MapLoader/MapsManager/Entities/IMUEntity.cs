@@ -1,0 +1,4 @@
+public class IMUEntity : MapEntityAbs {
+    public string Name { get; set; }
+    public float Frequency { get; set; }
+}

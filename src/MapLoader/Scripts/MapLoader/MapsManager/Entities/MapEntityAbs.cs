@@ -1,0 +1,3 @@
+using Newtonsoft.Json;
+
+public abstract class MapEntityAbs { }

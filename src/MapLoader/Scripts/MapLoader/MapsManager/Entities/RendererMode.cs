@@ -1,0 +1,3 @@
+public class RendererMode : MapEntityAbs {
+    public bool Interactive { get; set; }
+}

@@ -1,0 +1,3 @@
+public class SensorGateEntity : MapEntityAbs {
+    public bool Open { get; set; }
+}

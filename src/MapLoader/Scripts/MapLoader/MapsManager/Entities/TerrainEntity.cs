@@ -1,0 +1,3 @@
+public class TerrainEntity : MapEntityAbs {
+    public bool Visible { get; set; }
+}

@@ -1,0 +1,3 @@
+public class TileMapEntity : MapEntityAbs {
+    public TileSizeEntity TileSize { get; set; }
+}

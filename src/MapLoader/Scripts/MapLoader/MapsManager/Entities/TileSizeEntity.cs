@@ -1,0 +1,4 @@
+public class TileSizeEntity : MapEntityAbs {
+    public float X { get; set; }
+    public float Y { get; set; }
+}

@@ -1,0 +1,3 @@
+public class WheelEncoderEntity : MapEntityAbs {
+    public int Resolution { get; set; }
+}

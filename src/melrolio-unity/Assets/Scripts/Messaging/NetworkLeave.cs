@@ -1,0 +1,7 @@
+using Dahomey.Cbor.Attributes;
+
+[CborConverter(typeof(NetworkLeaveConverter))]
+public class NetworkLeave : ProtocolMessageAbs
+{
+    public string Id { get; set; }
+}

@@ -1,0 +1,3 @@
+using Dahomey.Cbor.Serialization;
+
+public abstract class ProtocolMessageAbs : CBORSerializable {}

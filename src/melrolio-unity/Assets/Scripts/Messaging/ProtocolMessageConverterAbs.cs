@@ -1,0 +1,3 @@
+using Dahomey.Cbor.Serialization.Converters;
+
+public abstract class ProtocolMessageConverterAbs<T> : CBORSerializableConverterAbs<T> {}

@@ -1,0 +1,7 @@
+using Dahomey.Cbor.Attributes;
+
+[CborConverter(typeof(StringMessageConverter))]
+public class StringMessage : ProtocolMessageAbs
+{
+    public string Value { get; set; }
+}
