@@ -86,7 +86,7 @@ public class SettingsPanelUI : MonoBehaviour
         {
             var uic = mayor.GetComponent<UIController>();
 
-            if (App.Mayor.pointOfView == App.Mayor.PointOfView.FIRST)
+            if (App.Mayor.pointOfView == App.PointOfView.FIRST_PERSON)
             {
                 Camera.main.fieldOfView = mouseController.thirdPersonViewFieldOfView;
             }

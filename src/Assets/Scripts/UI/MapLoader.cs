@@ -19,7 +19,7 @@ public class MapLoader : MonoBehaviour
     {
         Map map;
 
-        if (App.Settings.mapSource == App.MapSource.LOCAL_FILE_SYSTEM)
+        if (App.Settings.mapSource == App.MapSource.LOCAL_FILESYSTEM)
         {
             AppConsole.LogInfo("Using local file system map source.");
             map = new LocalMap();

@@ -22,6 +22,15 @@ public abstract class CBORSerializable
         }
     }
 
+    public byte[] Serialize()
+    {
+        using (var buffer = new ByteBufferWriter())
+        {
+            Cbor.Serialize(this, GetType(), buffer);
+            return buffer.WrittenSpan.ToArray();
+        }
+    }
+
     public CBORSerializable Deserialize<T>(byte[] data) where T : CBORSerializable
     {
         try

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Buffers;
 
 using Unity.Collections;
-using Unity.Collections.LowLevel.Unsafe;
 
 public static class NativeArrayExtension
 {

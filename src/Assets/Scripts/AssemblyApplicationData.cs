@@ -1,0 +1,4 @@
+public static class AssemblyApplicationData
+{
+    public static ApplicationConfiguration config;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// A snapshot of a transform's pose.
+/// </summary>
+public class TransformData
+{
+    public Vector3 position;
+    public Vector3 localPosition;
+    public Quaternion rotation;
+    public Quaternion localRotation;
+    public Vector3 localScale;
+    public Transform parent;
+}

@@ -1,0 +1,4 @@
+public static class NetworkUser
+{
+    public const int RENDERER = 1;
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The renderer's static state is shared: each test starts from a fresh one, with its own ports.
+public abstract class RendererTest : IDisposable
+{
+    private static int nextPort = 17100 + (Environment.ProcessId % 200) * 20;
+
+    protected static int Port() => Interlocked.Increment(ref nextPort);
+
+    protected static string DataDir => Path.Combine(AppContext.BaseDirectory, "data");
+
+    protected Engine engine;
+
+    protected RendererTest()
+    {
+        Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "duckiematrix-tests", Guid.NewGuid().ToString());
+        Application.dataPath = Path.Combine(Path.GetTempPath(), "duckiematrix-tests", Guid.NewGuid().ToString());
+    }
+
+    // An engine stand-in serving a map folder on ports of this test's own.
+    protected Engine StartEngine(string mapFolder, string key = null, int capacity = int.MaxValue)
+    {
+        engine = new Engine(mapFolder)
+        {
+            ControlPort = Port(), DataInPort = Port(), DataOutPort = Port(), Key = key, Capacity = capacity, Log = _ => { }
+        };
+        engine.Start();
+        App.Settings.engineHostname = "127.0.0.1";
+        App.Settings.connectorControlOutPort = engine.ControlPort;
+        return engine;
+    }
+
+    // The logs the renderer records.
+    protected static List<string> Logs()
+    {
+        AppConsole.record = true;
+        return AppConsole.GetLogs();
+    }
+
+    public void Dispose()
+    {
+        Reset();
+        engine?.Dispose();
+    }
+
+    private static void Reset()
+    {
+        App.status = App.AppStatus.TERMINATED;
+        ControlOutConnector.Stop();
+        DataOutConnector.Stop();
+        DataInConnector.Stop();
+        Host.Reset();
+        App.status = App.AppStatus.LOADED;
+        App.context = null;
+        App.sessionID = 0;
+        App.sessionManager = null;
+        App.Settings.tutorial = App.Settings.interactive = false;
+        App.Settings.map = null;
+        App.Settings.origin = null;
+        App.Settings.worldBounds = default;
+        App.Settings.mapSource = App.MapSource.LOCAL_FILESYSTEM;
+        App.Settings.mapName = App.Settings.rendererID = App.Settings.rendererKey = App.Settings.mapsLocation = null;
+        App.Settings.dataIn = App.Settings.dataOut = null;
+        App.Settings.currentView = App.View.NONE;
+        App.Settings.engineHostname = "127.0.0.1";
+        App.Settings.engineMode = App.EngineMode.UNKNOWN;
+        App.Mayor.gameObject = null;
+        App.Mayor.ride = null;
+        App.Mayor.pointOfView = App.PointOfView.THIRD_PERSON;
+        UIClass.messagePanel = null;
+        foreach (var name in new[] { "prefabs", "markers" })
+            ((System.Collections.IDictionary)typeof(MarkersManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        App.Settings.assignedRobots.Clear();
+        var logs = typeof(AppConsole).GetField("logs", BindingFlags.NonPublic | BindingFlags.Static);
+        ((List<string>)logs.GetValue(null)).Clear();
+        ((Dictionary<string, List<int>>)typeof(AppConsole).GetField("levelToLinesNo", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        AppConsole.record = true;
+        T2Profiler.enabled = false;
+        typeof(ControlOutConnector).GetField("total_messages_received", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+    }
+}
