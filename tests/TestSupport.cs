@@ -39,6 +39,42 @@ public abstract class RendererTest : IDisposable
         return engine;
     }
 
+    // Writes a map folder of layer files (name, YAML) under a fresh maps folder; returns the maps folder.
+    protected static string WriteMap(string mapName, params (string Layer, string Yaml)[] layers)
+    {
+        string maps = Path.Combine(Path.GetTempPath(), "duckiematrix-tests", Guid.NewGuid().ToString(), "maps");
+        Directory.CreateDirectory(Path.Combine(maps, mapName));
+        foreach (var (layer, yaml) in layers)
+            File.WriteAllText(Path.Combine(maps, mapName, layer + ".yaml"), yaml);
+        return maps;
+    }
+
+    // Builds scene 'main' as the example does and loads a map from a maps folder, as far as READY.
+    protected static MapLoader LoadMap(string mapsLocation, string mapName, string rendererID = "renderer_0")
+    {
+        App.Settings.mapsLocation = mapsLocation;
+        App.Settings.mapName = mapName;
+        App.Settings.rendererID = rendererID;
+        var loader = new GameObject("MapLoader").AddComponent<MapLoader>();
+        loader.origin = new GameObject("origin");
+        loader.gameObject.AddComponent<SessionManager>();
+        App.status = App.AppStatus.INITIALIZED;
+        Host.RunUntil(() => App.status == App.AppStatus.READY, 5);
+        return loader;
+    }
+
+    // Points the data connectors at the engine stand-in and starts them, as the launcher does.
+    protected static void ConnectData(Engine engine)
+    {
+        App.Settings.dataIn = new NetworkEndpoint { Type = "data_in", Protocol = "tcp", Port = engine.DataInPort };
+        App.Settings.dataOut = new NetworkEndpoint { Type = "data_out", Protocol = "tcp", Port = engine.DataOutPort };
+        DataOutConnector.Start();
+        DataInConnector.Start();
+        Thread.Sleep(300);
+    }
+
+    protected static string SampleMaps => Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../example/maps"));
+
     // The logs the renderer records.
     protected static List<string> Logs()
     {
