@@ -36,7 +36,7 @@ public class RobotsPanelUI : MonoBehaviour
         var sensorPanel = Resources.Load("UI/SensorPanel", typeof(GameObject));
         foreach (var sensor in App.Settings.map._sensors.Keys)
         {
-            if (sensor.StartsWith(key) && sensor.Trim('/').Split('/').Length == key.Trim('/').Split('/').Length + 1)
+            if (sensor.StartsWith(key + "/") && sensor.Trim('/').Split('/').Length == key.Trim('/').Split('/').Length + 1)
             {
                 var panel = Instantiate(sensorPanel, transform) as GameObject;
                 panel.GetComponent<SensorPanelUI>().key = sensor;

@@ -88,7 +88,7 @@ public class SettingsPanelUI : MonoBehaviour
 
             if (App.Mayor.pointOfView == App.PointOfView.FIRST_PERSON)
             {
-                Camera.main.fieldOfView = mouseController.thirdPersonViewFieldOfView;
+                Camera.main.fieldOfView = mouseController.firstPersonViewFieldOfView;
             }
             else
             {
