@@ -40,7 +40,7 @@ public class SessionManager : MonoBehaviour {
 
 		switch (topic) {
 			case "session_updates": {
-				if (frame.SessionId > 0 && frame.SessionId < sessionCursor - 1) {
+				if (frame.SessionId > 0 && frame.SessionId + 1 < sessionCursor) {
 					AppConsole.LogError(
 						"Received a 'session_updates' fragment for session " +
 						$"#{frame.SessionId}, expected either " +
