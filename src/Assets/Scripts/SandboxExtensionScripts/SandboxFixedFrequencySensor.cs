@@ -19,7 +19,7 @@ public class SandboxFixedFrequencySensor : MonoBehaviour
 
     private void Fire()
     {
-        if (gate == null && !Settings.map.SensorGates.TryGetValue(sensor, out gate))
+        if (gate == null && (Settings.map == null || !Settings.map.SensorGates.TryGetValue(sensor, out gate)))
         {
             return;
         }
