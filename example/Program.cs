@@ -9,7 +9,21 @@ public static class Program
     public static void Main(string[] args)
     {
         Application.dataPath = Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location));
+        AddScenes();
 
+        Console.CancelKeyPress += (_, e) =>
+        {
+            e.Cancel = true;
+            Host.RequestClose();
+        };
+
+        UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("launcher");
+        Host.Run();
+    }
+
+    // What each scene holds: the behaviours the engine itself starts.
+    public static void AddScenes()
+    {
         Host.AddScene("launcher", () =>
         {
             var launcher = new GameObject("Launcher");
@@ -29,14 +43,5 @@ public static class Program
             exit.AddComponent<AppShutdown>();
             exit.AddComponent<AppManager>();
         });
-
-        Console.CancelKeyPress += (_, e) =>
-        {
-            e.Cancel = true;
-            Host.RequestClose();
-        };
-
-        UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("launcher");
-        Host.Run();
     }
 }

@@ -174,7 +174,9 @@ public class AppLauncher : MonoBehaviour
         var parsed = new TypedDictionary();
 
         // Parse command line arguments.
-        var cmdline_args = System.Environment.GetCommandLineArgs();
+        var cmdline_args = ParseWebGLURLArguments();
+        if (cmdline_args.Length == 0)
+            cmdline_args = System.Environment.GetCommandLineArgs();
 
         AppConsole.LogInfo("Arguments:");
         foreach (Argument arg in arguments)
