@@ -59,14 +59,17 @@ public class ApplicationConfiguration
             if (p.TryGetValue("stop_step", out string stp) && !int.TryParse(stp, out config.stopStep))
             {
                 AppConsole.LogError("The 'stop_step' parameter is not a valid integer.");
+                config.stopStep = new ApplicationConfiguration().stopStep;
             }
             if (p.TryGetValue("frame_rate", out string fmr) && !int.TryParse(fmr, out config.frameRate))
             {
                 AppConsole.LogError("The 'frame_rate' parameter is not a valid integer.");
+                config.frameRate = new ApplicationConfiguration().frameRate;
             }
             if (p.TryGetValue("show_tutorial", out string st) && !bool.TryParse(st.ToTitle(), out config.showTutorial))
             {
                 AppConsole.LogError("The 'show_tutorial' parameter is not a valid boolean.");
+                config.showTutorial = new ApplicationConfiguration().showTutorial;
             }
 
             return config;

@@ -22,6 +22,11 @@ public class AssemblyMainSceneLoader : MonoBehaviour
 
             config.mapName = assemblyData.mapName;
         }
+        if (!string.IsNullOrEmpty(Application.absoluteURL))
+        {
+            config = ApplicationConfiguration.FromURL(Application.absoluteURL);
+            if (config == null) return;
+        }
         AppConsole.LogInfo("Application configuration:\n" + JsonUtility.ToJson(config));
 
         // --------------------------
