@@ -25,7 +25,6 @@ public class AssemblyMainSceneLoader : MonoBehaviour
         if (!string.IsNullOrEmpty(Application.absoluteURL))
         {
             config = ApplicationConfiguration.FromURL(Application.absoluteURL);
-            if (config == null) return;
         }
         AppConsole.LogInfo("Application configuration:\n" + JsonUtility.ToJson(config));
 
