@@ -22,6 +22,10 @@ public class AssemblyMainSceneLoader : MonoBehaviour
 
             config.mapName = assemblyData.mapName;
         }
+        if (!string.IsNullOrEmpty(Application.absoluteURL))
+        {
+            config = ApplicationConfiguration.FromURL(Application.absoluteURL);
+        }
         AppConsole.LogInfo("Application configuration:\n" + JsonUtility.ToJson(config));
 
         // --------------------------
