@@ -116,7 +116,7 @@ namespace UnityEngine
             StepCoroutines(false);
             StartNew();
             foreach (var b in Live()) if (b.started) Invoke(b, "LateUpdate", null);
-            Rendering.RenderPipelineManager.RenderCameras(Live().OfType<Camera>().Where(c => c.enabled).ToList());
+            Rendering.RenderPipelineManager.RenderCameras(LiveBehaviours().OfType<Camera>().Where(c => c.enabled).ToList());
             StepCoroutines(true);
             List<Action> callbacks;
             lock (endOfFrame) { callbacks = endOfFrame.ToList(); endOfFrame.Clear(); }

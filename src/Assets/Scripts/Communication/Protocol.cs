@@ -16,6 +16,7 @@ public static class Protocol
     {
         SENSOR_DATA,
         LAYER,
+        FRAME,
         NETWORK,
         CONTEXT,
         RENDERER,

@@ -155,6 +155,7 @@ public abstract class RobotAbs : CollidableElement
 			var presence = gameObject.AddComponent<PresenceSensorNode>();
 			presence.key = this.key + "/presence";
 			App.Settings.map.SensorGates[presence.key] = new SensorGateEntity();
+			App.Settings.map._sensors.Add(presence.key, new SensorInfo("Presence", "presence", float.PositiveInfinity));
 		}
 		
 		// Remove AprilTags that were not specified in the configuration
