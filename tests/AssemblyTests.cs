@@ -17,8 +17,6 @@ public class AssemblyTests : RendererTest
 
     private const string Steps = "  step_1: {title: Mount the chassis and plate}\n  step_2: {title: Fit the wheel}\n";
 
-    public AssemblyTests() => Application.absoluteURL = "";
-
     private static (string, string) Layer(string name, string body) => (name, name + ":\n" + body);
 
     private static GameObject Go(string name, GameObject parent = null)

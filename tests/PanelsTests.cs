@@ -8,19 +8,8 @@ using UnityEngine.UI;
 using Xunit;
 using S = App.Settings;
 
-public class PanelsTests : RendererTest, IDisposable
+public class PanelsTests : RendererTest
 {
-    private readonly int jpegQuality = S.cameraJPEGQuality;
-
-    // Settings are process-wide: give back what the tests applied.
-    void IDisposable.Dispose()
-    {
-        S.cameraJPEGQuality = jpegQuality;
-        Application.targetFrameRate = -1;
-        QualitySettings.SetQualityLevel(3);
-        Dispose();
-    }
-
     // Gives each unset public Text field of a component a Text on a child, as the scene wires them.
     private static T Wire<T>(GameObject go) where T : Component
     {

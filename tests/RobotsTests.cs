@@ -108,25 +108,18 @@ public class RobotsTests : RendererTest
     public void WithoutAsynchronousReadbackTheSynchronousReaderDeliversAJpeg()
     {
         SystemInfo.supportsAsyncGPUReadback = false;
-        try
-        {
-            Host.SetResource("Robots/DB21", Vehicle());
-            Load(Frame(V0, "x: 1"), ("vehicles", $"  {V0}: {{configuration: DB21M}}\n"), ("cameras", $"  {V0}/camera_0: {Cam}\n"),
-                ("renderer_assignments", $"  renderer_0: {{entities: [{V0}]}}\n"));
-            var camera = Self(V0).Find("camera");
-            Assert.NotNull(camera.GetComponent<CameraNodeSync>());
+        Host.SetResource("Robots/DB21", Vehicle());
+        Load(Frame(V0, "x: 1"), ("vehicles", $"  {V0}: {{configuration: DB21M}}\n"), ("cameras", $"  {V0}/camera_0: {Cam}\n"),
+            ("renderer_assignments", $"  renderer_0: {{entities: [{V0}]}}\n"));
+        var camera = Self(V0).Find("camera");
+        Assert.NotNull(camera.GetComponent<CameraNodeSync>());
 
-            uint session = engine.PublishSession(Gates("camera_0"));
-            var jpeg = Await($"sensor:/{V0}/camera_0");
-            Assert.Equal(session, jpeg.SessionId);
-            var image = StbImageSharp.ImageResult.FromMemory(jpeg.Payload);
-            Assert.Equal((64, 48), (image.Width, image.Height));
-            Assert.False(camera.GetComponent<Camera>().enabled);
-        }
-        finally
-        {
-            SystemInfo.supportsAsyncGPUReadback = true;
-        }
+        uint session = engine.PublishSession(Gates("camera_0"));
+        var jpeg = Await($"sensor:/{V0}/camera_0");
+        Assert.Equal(session, jpeg.SessionId);
+        var image = StbImageSharp.ImageResult.FromMemory(jpeg.Payload);
+        Assert.Equal((64, 48), (image.Width, image.Height));
+        Assert.False(camera.GetComponent<Camera>().enabled);
     }
 
     [Fact]

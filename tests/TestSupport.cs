@@ -109,6 +109,11 @@ public abstract class RendererTest : IDisposable
         App.Settings.currentView = App.View.NONE;
         App.Settings.engineHostname = "127.0.0.1";
         App.Settings.engineMode = App.EngineMode.UNKNOWN;
+        App.Settings.cameraJPEGQuality = App.Settings.DefaultCameraJPEGQuality;
+        Application.absoluteURL = "";
+        Application.targetFrameRate = -1;
+        QualitySettings.SetQualityLevel(3);
+        SystemInfo.supportsAsyncGPUReadback = true;
         App.Mayor.gameObject = null;
         App.Mayor.ride = null;
         App.Mayor.pointOfView = App.PointOfView.THIRD_PERSON;

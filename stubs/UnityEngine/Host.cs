@@ -311,6 +311,7 @@ namespace UnityEngine
             Application.ResetHandlers();
             Input.Reset();
             Cursor.lockState = CursorLockMode.None;
+            Rendering.RenderPipelineManager.Reset();
             Time.levelLoadTime = (float)clock.Elapsed.TotalSeconds;
         }
     }
