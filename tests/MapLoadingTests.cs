@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
-// Issue 4: MapLoader opens a map (local folder, HTTP, baked resources), applies its layers and sets READY.
+// MapLoader opens a map (local folder, HTTP, baked resources), applies its layers and sets READY.
 public class MapLoadingTests : RendererTest
 {
     private const float T = 0.585f; // the sample map's tile size

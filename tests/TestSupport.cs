@@ -15,7 +15,6 @@ public abstract class RendererTest : IDisposable
 
     protected static int Port() => Interlocked.Increment(ref nextPort);
 
-    protected static string DataDir => Path.Combine(AppContext.BaseDirectory, "data");
 
     protected Engine engine;
 

@@ -27,12 +27,8 @@ namespace UnityEngine
         // The enabled camera tagged "MainCamera".
         public static Camera main
         {
-            get
-            {
-                List<GameObject> live;
-                lock (Host.objects) live = Host.objects.Where(o => !o.destroyed && !o.isAsset && o.activeInHierarchy && o.tag == "MainCamera").ToList();
-                return live.Select(o => o.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
-            }
+            get => Host.LiveObjects().Where(o => o.tag == "MainCamera").Select(o => o.GetComponent<Camera>())
+                       .FirstOrDefault(c => c != null && c.enabled);
         }
 
         public static float VerticalToHorizontalFieldOfView(float verticalFieldOfView, float aspectRatio) =>
@@ -200,9 +196,6 @@ namespace UnityEngine
 
         public void SetPixels32(Color32[] colors) => pixels = colors.ToArray();
 
-        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] =
-            new Color32((byte)(color.r * 255), (byte)(color.g * 255), (byte)(color.b * 255), (byte)(color.a * 255));
-
         // Reads the active render target, which no renderer ever draws on: blank pixels.
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
@@ -331,8 +324,6 @@ namespace UnityEngine
     // No physics engine: rays and spheres hit nothing.
     public static class Physics
     {
-        private static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
@@ -343,12 +334,7 @@ namespace UnityEngine
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask) => false;
 
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            if (ignore) ignored.Add((layer1, layer2)); else ignored.Remove((layer1, layer2));
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignored.Contains((layer1, layer2));
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
     }
 
     public class ScriptableObject : Object { }

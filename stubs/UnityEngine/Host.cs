@@ -116,7 +116,7 @@ namespace UnityEngine
             StepCoroutines(false);
             StartNew();
             foreach (var b in Live()) if (b.started) Invoke(b, "LateUpdate", null);
-            Rendering.RenderPipelineManager.RenderCameras(LiveBehaviours().OfType<Camera>().Where(c => c.enabled).ToList());
+            Rendering.RenderPipelineManager.RenderCameras(LiveBehaviours().OfType<Camera>().ToList());
             StepCoroutines(true);
             List<Action> callbacks;
             lock (endOfFrame) { callbacks = endOfFrame.ToList(); endOfFrame.Clear(); }
@@ -148,20 +148,16 @@ namespace UnityEngine
             lock (objects) return objects.Where(o => !o.destroyed && !o.isAsset && o.transform.parent == null).ToList();
         }
 
-        private static List<MonoBehaviour> Live()
+        // The scene's objects that are active in the hierarchy.
+        internal static List<GameObject> LiveObjects()
         {
-            List<GameObject> live;
-            lock (objects) live = objects.Where(o => !o.destroyed && !o.isAsset && o.activeInHierarchy).ToList();
-            return live.SelectMany(o => o.components.OfType<MonoBehaviour>())
-                       .Where(b => !b.destroyed && b.enabled).ToList();
+            lock (objects) return objects.Where(o => !o.destroyed && !o.isAsset && o.activeInHierarchy).ToList();
         }
 
-        private static IEnumerable<Behaviour> LiveBehaviours()
-        {
-            List<GameObject> live;
-            lock (objects) live = objects.Where(o => !o.destroyed && !o.isAsset && o.activeInHierarchy).ToList();
-            return live.SelectMany(o => o.components.OfType<Behaviour>()).Where(b => !b.destroyed && b.enabled);
-        }
+        private static List<Behaviour> LiveBehaviours() =>
+            LiveObjects().SelectMany(o => o.components.OfType<Behaviour>()).Where(b => !b.destroyed && b.enabled).ToList();
+
+        private static List<MonoBehaviour> Live() => LiveBehaviours().OfType<MonoBehaviour>().ToList();
 
         private static void StartNew()
         {
@@ -203,11 +199,6 @@ namespace UnityEngine
             Step(c, false);
             if (!c.done) coroutines.Add(c);
             return c;
-        }
-
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var c in coroutines.Where(c => c.owner == owner)) c.stopped = true;
         }
 
         private static void StepCoroutines(bool endOfFrame)

@@ -145,8 +145,7 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            List<GameObject> live;
-            lock (Host.objects) live = Host.objects.Where(o => !o.destroyed && !o.isAsset && o.activeInHierarchy).ToList();
+            var live = Host.LiveObjects();
             if (name.StartsWith("/")) return live.FirstOrDefault(o => PathOf(o) == name);
             return live.FirstOrDefault(o => o.name == name) ?? live.FirstOrDefault(o => PathOf(o).EndsWith("/" + name));
         }
@@ -212,7 +211,6 @@ namespace UnityEngine
         [SerializeField] private bool enabledState = true;
 
         public bool enabled { get => enabledState; set => enabledState = value; }
-        public bool isActiveAndEnabled => enabledState && owner.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -225,8 +223,6 @@ namespace UnityEngine
         {
             if (routine != null) routine.stopped = true;
         }
-
-        public void StopAllCoroutines() => Host.StopCoroutines(this);
     }
 
     public class YieldInstruction { }
@@ -334,7 +330,6 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
         public Vector3 InverseTransformPoint(Vector3 point) => Divide(Quaternion.Inverse(rotation) * (point - position), lossyScale);
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
@@ -372,8 +367,6 @@ namespace UnityEngine
             }
             return current;
         }
-
-        public Transform GetChild(int index) => children[index];
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }

@@ -48,12 +48,7 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current
         {
-            get
-            {
-                List<GameObject> live;
-                lock (Host.objects) live = Host.objects.Where(o => !o.destroyed && !o.isAsset && o.activeInHierarchy).ToList();
-                return live.Select(o => o.GetComponent<EventSystem>()).FirstOrDefault(e => e != null);
-            }
+            get => Host.LiveObjects().Select(o => o.GetComponent<EventSystem>()).FirstOrDefault(e => e != null);
         }
 
         public bool IsPointerOverGameObject() => pointerOverGameObject;
