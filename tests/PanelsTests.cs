@@ -62,7 +62,7 @@ public class PanelsTests : RendererTest
         var uic = s.mayor.AddComponent<UIController>();
         (uic.settingsButton, uic.settingsPanel, uic.robotsPanel, uic.rendererPanel) = (s.gameObject, settings, robots, renderer);
         var r = new GameObject("RobotsButton").AddComponent<RobotsPanelUI>();
-        (r.robotsPanel, r.settingsPanel, r.rendererPanel, r.rectTransform, r.key) = (robots, settings, renderer, (RectTransform)robots.transform, "");
+        (r.robotsPanel, r.settingsPanel, r.rendererPanel, r.rectTransform) = (robots, settings, renderer, (RectTransform)robots.transform);
         var rp = Wire<RendererPanelUI>(new GameObject("RendererButton"));
         (rp.rendererPanel, rp.settingsPanel, rp.robotsPanel) = (renderer, settings, robots);
         new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();

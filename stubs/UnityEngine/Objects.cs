@@ -390,13 +390,14 @@ namespace UnityEngine
 
         private static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
-        // Serialized arrays, lists and events are never null.
+        // Serialized strings, arrays, lists and events are never null.
         public static void FillEmpty(object target)
         {
             foreach (var f in Fields(target.GetType()))
             {
                 if (f.GetValue(target) != null) continue;
-                if (f.FieldType.IsArray) f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                if (f.FieldType == typeof(string)) f.SetValue(target, "");
+                else if (f.FieldType.IsArray) f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                 else if (IsList(f.FieldType) || typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType))
                     f.SetValue(target, Activator.CreateInstance(f.FieldType));
             }
