@@ -43,15 +43,13 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : MonoBehaviour
     {
-        // The pointer is over a UI element only when the host says so.
-        public bool pointerOverGameObject;
-
         public static EventSystem current
         {
             get => Host.LiveObjects().Select(o => o.GetComponent<EventSystem>()).FirstOrDefault(e => e != null);
         }
 
-        public bool IsPointerOverGameObject() => pointerOverGameObject;
+        // No window: the pointer is never over a UI element.
+        public bool IsPointerOverGameObject() => false;
     }
 }
 
