@@ -289,7 +289,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in Roots()) DestroyNow(go);
-            lock (objects) objects.RemoveAll(o => !o.isAsset);
+            lock (objects) objects.Clear();
             coroutines.Clear();
             resources.Clear();
             lock (endOfFrame) endOfFrame.Clear();

@@ -167,13 +167,9 @@ namespace UnityEngine
 
         private static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name) { layer = source.layer, tag = source.tag, activeSelfState = source.activeSelfState };
-            if (source.transform is RectTransform rt)
-            {
-                var crt = new RectTransform { sizeDelta = rt.sizeDelta };
-                crt.owner = copy;
-                copy.components[0] = crt;
-            }
+            var copy = new GameObject(source.name, source.transform.GetType() == typeof(RectTransform) ? new[] { typeof(RectTransform) } : new Type[0])
+                { layer = source.layer, tag = source.tag, activeSelfState = source.activeSelfState };
+            if (source.transform is RectTransform rt) ((RectTransform)copy.transform).sizeDelta = rt.sizeDelta;
             copy.transform.SetLocalPositionAndRotation(source.transform.localPosition, source.transform.localRotation);
             copy.transform.localScale = source.transform.localScale;
             map[source] = copy;
