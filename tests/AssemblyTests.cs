@@ -238,7 +238,7 @@ public class AssemblyTests : RendererTest
     {
         var toggle = Add<ToggleButton>("autoplay");
         toggle.signal = Add<Image>("signal", toggle.gameObject).gameObject;
-        var shared = toggle.signal.GetComponent<Image>().material = new Material();
+        var shared = toggle.signal.GetComponent<Image>().material;
         (toggle.onColor, toggle.offColor) = (new Color32(0, 255, 0, 255), new Color32(255, 0, 0, 255));
         var events = new List<string>();
         toggle.eventToggledWithState.AddListener(state => events.Add(state.ToString()));

@@ -57,8 +57,13 @@ namespace UnityEngine.UI
 {
     public class Graphic : Behaviour
     {
+        private static readonly Material defaultMaterial = new Material();
+
         public Color color = Color.white;
-        public Material material;
+        [SerializeField] private Material assignedMaterial;
+
+        // With none assigned, the default UI material, shared by every graphic.
+        public Material material { get => assignedMaterial != null ? assignedMaterial : defaultMaterial; set => assignedMaterial = value; }
     }
 
     public class Text : Graphic
