@@ -124,6 +124,15 @@ public class MayorTests : RendererTest
         Assert.True(drives.Take(drives.Count - 1).All(d => d.Forward && !d.Backward && !d.Left && !d.Right && !d.Reset));
         Assert.True(drives.Last().IsZero());
 
+        // R released on a frame that publishes nothing goes out with the next command, once.
+        System.Threading.Thread.Sleep(50);
+        Host.Frame();
+        Press(KeyCode.R);
+        Assert.True(Host.RunUntil(() => engine.DataOut.Any(m => Drive(m.Frame).Reset), 3));
+        Host.RunFor(0.3f);
+        sent = engine.DataOut.ToList();
+        Assert.Single(sent, m => Drive(m.Frame).Reset);
+
         Press(KeyCode.E);
         Assert.Equal(App.View.MAYOR, App.Settings.currentView);
         Assert.Null(App.Mayor.ride);

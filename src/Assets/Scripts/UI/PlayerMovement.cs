@@ -55,6 +55,7 @@ public class PlayerMovement : MonoBehaviour
 
     // keyboard control
     private float timeSinceLastCommand;
+    private bool resetReleased;
     private DriveKeyboardActionMessage lastDriveMessage = new DriveKeyboardActionMessage();
 
     // constants
@@ -510,6 +511,7 @@ public class PlayerMovement : MonoBehaviour
     {
         bool assigned               = App.Settings.assignedRobots.Contains(App.Mayor.ride.key);
         timeSinceLastCommand        += Time.deltaTime;
+        resetReleased               |= assigned && Input.GetKeyUp(App.Settings.Keys.reset);
 
         // Send command only when:
         // - vehicle is assigned
@@ -524,7 +526,8 @@ public class PlayerMovement : MonoBehaviour
             bool backward   = Input.GetKey(App.Settings.Keys.backward);
             bool left       = Input.GetKey(App.Settings.Keys.left);
             bool right      = Input.GetKey(App.Settings.Keys.right);
-            bool reset      = Input.GetKeyUp(App.Settings.Keys.reset);
+            bool reset      = resetReleased;
+            resetReleased   = false;
 
             DriveKeyboardActionMessage driveMessage = new DriveKeyboardActionMessage
             {
