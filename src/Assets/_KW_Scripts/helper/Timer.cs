@@ -11,7 +11,7 @@ public class Timer
     // Constructor takes in a frequency rate and a function to call when the time comes
     public Timer(float frequency, Action callback)
     {
-        period = TimeSpan.FromSeconds(1 / frequency);
+        period = TimeSpan.FromSeconds(1d / frequency);
         this.callback = callback;
         clock = new Thread(new ThreadStart(Run));
     }
