@@ -193,6 +193,12 @@ public class AssemblyTests : RendererTest
         c = Configure("http://h/?map_name=m&stop_step=last&frame_rate=fast&show_tutorial=maybe");
         Assert.Equal(("m", -1, 60, true), (c.mapName, c.stopStep, c.frameRate, c.showTutorial));
         Assert.Equal(new[] { "stop_step", "frame_rate", "show_tutorial" }, Logs().Where(l => l.Contains("' parameter is not a valid")).Select(l => l.Split('\'')[1]));
+
+        // A parameter given twice (the first counts) or without a value, and an address without a query string.
+        c = Configure("http://h/?map_name=m&map_name=n&show_tutorial");
+        Assert.Equal(("m", true), (c.mapName, c.showTutorial));
+        Assert.Null(Configure("http://h/"));
+        Assert.Equal(2, Logs().Count(l => l.Contains("'map_name' parameter is missing")));
     }
 
     [Fact]

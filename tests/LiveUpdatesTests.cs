@@ -114,6 +114,7 @@ public class LiveUpdatesTests : RendererTest
         for (int attempt = 0; attempt < 10 && App.sessionID == 0; attempt++)
         {
             publisher.SendMoreFrame("layer:/session_updates").SendFrame(Encoding.ASCII.GetBytes("this is not CBOR"));
+            publisher.SendMoreFrame("weather:/today").SendFrame(Fragment(99, "frames", SignAt(9, 9, 9)).Serialize());
             session++;
             publisher.SendMoreFrame("layer:/session_updates").SendFrame(Fragment(session, "frames", SignAt(5, 0, 0)).Serialize());
             publisher.SendMoreFrame("layer:/complete").SendFrame(Fragment(session).Serialize());
@@ -122,6 +123,8 @@ public class LiveUpdatesTests : RendererTest
         Assert.True(Host.RunUntil(() => App.sessionID == session, 2), $"session {App.sessionID}, expected {session}");
         Assert.True(Near(SignPosition, ExpectedSign(5, 0, 0)));
         Assert.Contains(logs, l => l.Contains("Could not decode message, raw data is 'this is not CBOR'"));
+        // A topic of an unknown protocol is passed over with its payload.
+        Assert.DoesNotContain(logs, l => l.StartsWith("[ERROR]") || l.Contains("partial incoming message"));
     }
 
     // A marker prefab as the engine's asset is: the type's behaviour, its coloured mesh as a child.

@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using Dahomey.Cbor;
+using NetMQ;
+using NetMQ.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -177,6 +179,36 @@ public class StartJoinShutdownTests : RendererTest
         Assert.Equal(App.AppStatus.REJECTED, App.status);
         Assert.Equal(new[] { "network:/join", "network:/join" }, Topics(engine));
         Assert.Null(App.Settings.dataIn);
+    }
+
+    [Fact]
+    public void ARequestWhoseReplyTimesOutLeavesTheNextRequestsTheirOwnReplies()
+    {
+        // An engine that answers the first two requests only after they timed out.
+        int port = Port();
+        var slowEngine = new Thread(() =>
+        {
+            using var control = new ResponseSocket($"@tcp://127.0.0.1:{port}");
+            for (int i = 0; i < 3 && control.TryReceiveFrameString(TimeSpan.FromSeconds(10), out _); i++)
+            {
+                byte[] payload = control.ReceiveFrameBytes();
+                if (i < 2) Thread.Sleep(1500);
+                control.SendMoreFrame("network:/pong").SendFrame(payload);
+            }
+        }) { IsBackground = true };
+        slowEngine.Start();
+        App.Settings.connectorControlOutPort = port;
+        ControlOutConnector.Start();
+
+        bool timedOut = false;
+        float? pong = null;
+        ControlOutConnector.SendAsync("network", "ping", new FloatMessage { Value = 1 }.Serialize(), timeout: 1, timeoutCallback: () => timedOut = true);
+        ControlOutConnector.SendAsync("network", "ping", new FloatMessage { Value = 2 }.Serialize(), timeout: 1);
+        ControlOutConnector.SendAsync("network", "ping", new FloatMessage { Value = 3 }.Serialize(), (_, _, data) => pong = Cbor.Deserialize<FloatMessage>(data).Value);
+        Assert.True(SpinWait.SpinUntil(() => pong != null, 8000), string.Join("\n", Logs().ToArray()));
+        Assert.Equal((true, 3f), (timedOut, pong.Value));
+        Assert.DoesNotContain(Logs().ToArray(), l => l.StartsWith("[ERROR]"));
+        slowEngine.Join();
     }
 
     [Fact]

@@ -484,6 +484,7 @@ public class AppLauncher : MonoBehaviour
         } else {
             AppConsole.LogError("An error occurred while confirming the render role"
                               + " with the engine.");
+            App.status = App.AppStatus.REJECTED;
         }
     }
 

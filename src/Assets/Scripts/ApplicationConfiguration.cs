@@ -28,7 +28,7 @@ public class ApplicationConfiguration
         AppConsole.LogInfo($"URL: {url}");
         String qs = url.Substring(url.IndexOf("?") + 1);
         AppConsole.LogInfo($"\tQuery String: {qs}");
-        var p = qs.Split('&').Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p[1]);
+        var p = qs.Split('&').Select(p => p.Split('=', 2)).GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.First().ElementAtOrDefault(1) ?? "");
         AppConsole.LogInfo($"\tParameters[{p.Count}]: " + string.Join(", ", p.Keys));
 
         if (p.TryGetValue("config", out string b64Config))

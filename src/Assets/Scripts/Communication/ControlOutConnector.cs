@@ -2,6 +2,7 @@ using System;
 using NetMQ;
 using System.Threading;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using NetMQ.Sockets;
 
 public class ControlOutRequest
@@ -24,7 +25,7 @@ public static class ControlOutConnector
 
     static bool closed = true;
     static Thread mailman;
-    static readonly Queue<ControlOutRequest> requests = new Queue<ControlOutRequest>();
+    static readonly ConcurrentQueue<ControlOutRequest> requests = new ConcurrentQueue<ControlOutRequest>();
     
     static readonly AutoResetEvent condition = new AutoResetEvent(false);
     static readonly TimeSpan conditionTimeout = new TimeSpan(0, 0, 0, 1);
@@ -49,7 +50,7 @@ public static class ControlOutConnector
             socket.Disconnect(connector_uri);
             socket.Close();
             socket.Dispose();
-        } catch (EndpointNotFoundException) { }
+        } catch (EndpointNotFoundException) { socket.Dispose(); }
 
         // Wait for the thread, just in case.
         try {
@@ -99,12 +100,16 @@ public static class ControlOutConnector
             }
 
             socket.Options.ReceiveHighWatermark = 100;
+            // a request whose reply timed out must not block the next one, nor take its reply
+            socket.Options.Relaxed = true;
+            socket.Options.Correlate = true;
             try
             {
                 socket.Connect(connector_uri);
                 closed = false;
             } catch (Exception e) {
                 AppConsole.LogError("Control OUT Connector: " + e.Message);
+                socket.Dispose();
                 return;
             } 
             AppConsole.LogInfo("Control OUT Connector: connected to " + connector_uri);
@@ -117,7 +122,7 @@ public static class ControlOutConnector
                     while (requests.Count > 0)
                     {
                         // request
-                        var request = requests.Dequeue();
+                        requests.TryDequeue(out var request);
 
                         // send the request immediatelly
                         socket.SendMoreFrame(request.Topic).SendFrame(request.Data);
@@ -133,14 +138,14 @@ public static class ControlOutConnector
                         else 
                         {
                             var timeout = TimeSpan.FromSeconds(request.Timeout);
-                            if (!socket.TryReceiveFrameString(timeout, out utstring) && request.TimeoutCallback != null)
+                            if (!socket.TryReceiveFrameString(timeout, out utstring))
                             {
-                                request.TimeoutCallback.Invoke();
+                                request.TimeoutCallback?.Invoke();
                                 continue;
                             }
-                            if (!socket.TryReceiveFrameBytes(timeout, out message) && request.TimeoutCallback != null)
+                            if (!socket.TryReceiveFrameBytes(timeout, out message))
                             {
-                                request.TimeoutCallback.Invoke();
+                                request.TimeoutCallback?.Invoke();
                                 continue;
                             }
                         }
@@ -164,6 +169,7 @@ public static class ControlOutConnector
                         AppConsole.LogError("Control OUT Connector: Mailman: " + e.ToString());
                         AppConsole.LogWarning("Control OUT Connector: Mailman: " +
                                               "Socket was found closed, reconnecting.");
+                        break;
                     }
                 }
             }

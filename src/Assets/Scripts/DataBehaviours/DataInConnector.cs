@@ -40,7 +40,8 @@ public static class DataInConnector
             socket.Dispose();
         } catch (EndpointNotFoundException)
         {
-            // nothing to do because the socket has been closed
+            // the endpoint is gone: dispose of the socket all the same
+            socket.Dispose();
         }
 
         // wait for thread to end
@@ -82,6 +83,7 @@ public static class DataInConnector
             } catch (SocketException e)
             {
                 AppConsole.LogError("Data IN Connector: " + e.Message);
+                socket.Dispose();
                 return;
             }
 
@@ -113,7 +115,7 @@ public static class DataInConnector
                         continue;
                     }
 
-                    var (protocol, key) = CommunicationUtils.ParseTopic(rawTopic);
+                    var (protocol, key) = CommunicationUtils.ParseTopic(rawTopic) ?? new Tuple<string, string>(null, null);
 
                     socket.TryReceiveFrameBytes(waitForTopic, out byte[] rawPayload);
                     SessionFrame payload;
@@ -141,6 +143,7 @@ public static class DataInConnector
                     }
                     AppConsole.LogError($"Data IN Connector: Mailman: {e}");
                     AppConsole.LogWarning("Data IN Connector: Mailman: Socket was found closed, reconnecting.");
+                    break;
                 }
 
             if (App.IsShutdown())
@@ -153,7 +156,7 @@ public static class DataInConnector
             int waitStep = 500; // in msec
             // docs note that unity's sleep is not very accurate, so let's not be too ambitious with waitStep
             int waitTime = 5 * 1000; // in msec, wait amount
-            while (!App.IsShutdown() || waitTimer > waitTime) {
+            while (!App.IsShutdown() && waitTimer < waitTime) {
                 Thread.Sleep(waitStep);
                 waitTimer += waitStep;
             }

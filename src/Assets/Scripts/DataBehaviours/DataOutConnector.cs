@@ -34,6 +34,7 @@ public static class DataOutConnector
         } catch (SocketException e)
         {
             AppConsole.LogError("Data OUT Connector: " + e.Message);
+            socket.Dispose();
             return;
         }
 
@@ -53,7 +54,8 @@ public static class DataOutConnector
             socket.Dispose();
         } catch (EndpointNotFoundException)
         {
-            // nothing to do because the socket has been closed
+            // the endpoint is gone: dispose of the socket all the same
+            socket.Dispose();
         }
 
         closed = true;

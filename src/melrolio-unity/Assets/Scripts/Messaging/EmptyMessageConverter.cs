@@ -6,6 +6,7 @@ public class EmptyMessageConverter : ProtocolMessageConverterAbs<EmptyMessage>
 {
     public override EmptyMessage Read(ref CborReader reader)
     {
+        reader.ReadString();
         return new EmptyMessage();
     }
 
