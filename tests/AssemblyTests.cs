@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TMPro;
@@ -157,12 +158,35 @@ public class AssemblyTests : RendererTest
         Assert.Equal(new[] { ("ID", "chassis"), ("Material", "aluminium"), ("Weight", "120g") }, rows);
         Assert.False(d.inspectorTable.placeholder.activeSelf);
 
+        // Step 2 has no camera pose: the camera centres on its wheel, away from the world origin.
+        d.nextButton.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => !d.nextButton.interactable, 1));
+        Assert.True(Host.RunUntil(() => d.nextButton.interactable, 15), string.Join("\n", Logs()));
+        Near(new Vector3(0.04f, 0.05f, 0), d.cameraFocalPoint.position);
+        // An offset of a position and a quaternion keeps the part's scale.
+        Near(Vector3.one, new GameObjectAnimation(wheel.gameObject, new Offset(Vector3.zero, Quaternion.identity)).StartLocalScale());
+        d.previousButton.onClick.Invoke();
         d.previousButton.onClick.Invoke();
         Host.Frame();
         Assert.Equal(("Step 0 / 2", 0f), (d.stepsCounter.text, d.stepsSlider.value));
         Assert.True(!chassis.gameObject.activeSelf && !plate.gameObject.activeSelf && Shown(d.centralMessage) && !Shown(d.infoCollapse));
         Assert.True(d.mediaSlideshow.placeholder.activeSelf);
         Assert.DoesNotContain(Logs(), l => !l.StartsWith("[INFO]"));
+    }
+
+    [Fact]
+    public void ReadsAnimationValuesWithAPointOnACommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal((0.25f, -1.5f), (AnimationVector3.ParseFloat("+0.25"), AnimationVector3.ParseFloat("-1.5")));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     // The assembly scene's loader, started by a browser build at the given page URL.

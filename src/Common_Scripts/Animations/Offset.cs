@@ -48,6 +48,7 @@ public class Offset
     {
         this.position = position;
         this.rotation = rotation;
+        scale = new Vector3(1, 1, 1);
     }
 
     // Positional offset, quaternion offset and scale factor

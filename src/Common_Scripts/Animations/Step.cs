@@ -60,13 +60,22 @@ public class Step
 
         // Default camera position: center of all components in the animation step
         Bounds bounds = new Bounds();
+        bool empty = true;
         foreach (var group in this.groups)
         {
             foreach (var comp in group.components)
             {
                 foreach (var go in comp.objects)
                 {
-                    bounds.Encapsulate(go.part.GetMaxBounds());
+                    if (empty)
+                    {
+                        bounds = go.part.GetMaxBounds();
+                        empty = false;
+                    }
+                    else
+                    {
+                        bounds.Encapsulate(go.part.GetMaxBounds());
+                    }
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public class AnimationVector3
@@ -27,7 +28,7 @@ public class AnimationVector3
         }
 
         string rest = value.Substring(1, value.Length - 1);
-        float res = float.Parse(rest);
+        float res = float.Parse(rest, CultureInfo.InvariantCulture);
         return sign * res;
     }
 
