@@ -176,7 +176,7 @@ public class AssemblyDirector: MonoBehaviour
 		{
 			return;
 		}
-		if (this.stepNo == 0)
+		if (this.stepNo == firstStep)
 		{
 			return;
 		}
@@ -317,7 +317,7 @@ public class AssemblyDirector: MonoBehaviour
 					}
 					center.Scale(localScale);
 
-					obj.transform.localPosition = center;
+					obj.transform.localPosition += obj.transform.localRotation * center;
 					mesh.vertices = newVertices;
 					obj.transform.localScale = localScale;
 					// Force recalculation of mesh bounds.
@@ -604,6 +604,10 @@ public class AssemblyDirector: MonoBehaviour
 		if (assemblySteps != null && !String.IsNullOrEmpty(assemblySteps.Title))
 		{
 			stepTitle.text = assemblySteps.Title;
+		}
+		else
+		{
+			stepTitle.text = "";
 		}
 	}
 
