@@ -155,10 +155,12 @@ public class LiveUpdatesTests : RendererTest
         var logs = Logs();
         MarkerPrefab<MarkerBehavior>("Cube");
         MarkerPrefab<MarkerTrajectoryBehavior>("Trajectory");
+        MarkerPrefab<MarkerTextBehavior>("Text");
 
         ApplyMarkers(
             "  map_0/marker_0: {type: CUBE, action: ADD, scale: {x: 1, y: 2, z: 3}, color: {r: 1, g: 0, b: 0, a: 1}}\n" +
-            "  map_0/marker_1: {type: TRAJECTORY, action: ADD, scale: {x: 4, y: 5, z: 6}, color: {r: 0, g: 0, b: 1, a: 0.5}}\n");
+            "  map_0/marker_1: {type: TRAJECTORY, action: ADD, scale: {x: 4, y: 5, z: 6}, color: {r: 0, g: 0, b: 1, a: 0.5}}\n" +
+            "  map_0/marker_3: {type: TEXT, action: ADD, scale: {x: 7, y: 8, z: 9}, color: {r: 1, g: 1, b: 0, a: 1}}\n");
         var cube = Marker("map_0/marker_0");
         var trajectory = Marker("map_0/marker_1");
         Assert.NotNull(cube);
@@ -168,6 +170,9 @@ public class LiveUpdatesTests : RendererTest
         Assert.Equal(new Color(1, 0, 0, 1), cube.GetComponentsInChildren<MeshRenderer>().Single().material.color);
         Assert.Equal(new Vector3(4, 6, 5), trajectory.transform.localScale);
         Assert.Equal(new Color(0, 0, 1, 0.5f), trajectory.GetComponentsInChildren<MeshRenderer>().Single().material.color);
+        // A text marker is refreshed too.
+        Assert.Equal(new Vector3(7, 9, 8), Marker("map_0/marker_3").transform.localScale);
+        Assert.Equal(new Color(1, 1, 0, 1), Marker("map_0/marker_3").GetComponentsInChildren<MeshRenderer>().Single().material.color);
 
         // A later update changes the same marker.
         ApplyMarkers("  map_0/marker_0: {type: CUBE, action: ADD_OR_UPDATE, scale: {x: 2, y: 2, z: 2}, color: {r: 0, g: 1, b: 0, a: 1}}\n");
@@ -182,6 +187,9 @@ public class LiveUpdatesTests : RendererTest
         ApplyMarkers("  map_0/marker_1: {type: TRAJECTORY, action: REMOVE}\n");
         Assert.False(trajectory);
         Assert.True(cube.activeSelf);
+        // A removed marker added again comes back.
+        ApplyMarkers("  map_0/marker_1: {type: TRAJECTORY, action: ADD, scale: {x: 1, y: 1, z: 1}, color: {r: 0, g: 0, b: 1, a: 1}}\n");
+        Assert.True(Marker("map_0/marker_1"));
 
         // A marker of a type with no prefab is logged, and no marker is made.
         ApplyMarkers("  map_0/marker_2: {type: 9, action: ADD}\n");

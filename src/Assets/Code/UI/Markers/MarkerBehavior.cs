@@ -26,7 +26,7 @@ public class MarkerBehavior : MonoBehaviour {
         this.needsRefresh = true;
     }
 
-    private void Update()
+    protected virtual void Update()
     {
         if (!this.needsRefresh) return;
         this.needsRefresh = false;

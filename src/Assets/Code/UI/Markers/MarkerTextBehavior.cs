@@ -8,7 +8,8 @@ public class MarkerTextBehavior : MarkerBehavior {
         this.mainCamera = Camera.main;
     }
 
-    private void Update() {
+    protected override void Update() {
+        base.Update();
         if (this.mainCamera == null) return;
         this.transform.LookAt(this.mainCamera.transform);
         this.transform.localRotation *= Quaternion.Euler(0, 180, 0);

@@ -20,7 +20,7 @@ public static class MarkersManager {
     public static void Update(MarkerBehavior marker, MarkerEntity data) {
         switch (data.Action) {
             case MarkerAction.ADD_OR_UPDATE: marker.Refresh(data); break;
-            case MarkerAction.REMOVE: marker.Remove(); break;
+            case MarkerAction.REMOVE: marker.Remove(); markers.Remove(marker.key); break;
             case MarkerAction.HIDE: marker.Hide(); break;
             case MarkerAction.SHOW: marker.Show(); break;
         }
