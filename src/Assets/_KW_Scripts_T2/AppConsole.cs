@@ -83,10 +83,11 @@ public class AppConsole
 
         if (Application.isEditor)
         {
-            switch (level)
+            switch (level.ToLower())
             {
                 case "info":
                 case "debug":
+                default:
                     Debug.Log(prompt);
                     break;
                 case "warning":

@@ -79,6 +79,7 @@ public class LaboratoryEntranceBehavior : MonoBehaviour
         if (other.gameObject == (App.Mayor.ride.gameObject))
         {
             waitingOutside = null;
+            entering = false;
             UIClass.ForceHideMessagePanel();
         }
     }

@@ -330,7 +330,8 @@ public class PlayerMovement : MonoBehaviour
             }
         }
         else if (Input.GetKeyUp(KeyCode.Space)) {
-            velocity.y = 0.5f;
+            if (isGrounded)
+                velocity.y = 0.5f;
             mayorHead.transform.localPosition = new Vector3(0.0f, 0.025f, 0.0f);
             mayorBody.transform.localScale =  new Vector3(0.9f, 1.1f, 0.9f);
             squashed = false;

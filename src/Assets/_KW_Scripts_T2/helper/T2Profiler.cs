@@ -83,7 +83,7 @@ public static class T2Profiler
             s.Stop();
             _count[key] += 1;
             uint cursor = _dataCursor[key];
-            _data[key][cursor] = s.ElapsedMilliseconds;
+            _data[key][cursor] = s.Elapsed.TotalMilliseconds;
             _dataCursor[key] = (_dataCursor[key] + 1) % _dataHistoryLength;
         }
     }
@@ -134,6 +134,10 @@ public static class T2Profiler
             double[] historyTimes = _data[name];
             int callCount = _count[name];
             int readings = (int) Math.Min((uint) callCount, _dataHistoryLength);
+            if (readings == 0)
+            {
+                continue;
+            }
             double avgTime =  historyTimes.Sum() / readings;
             double avgFreq =  1d / (avgTime / 1000d);
 
