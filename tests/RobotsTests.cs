@@ -97,6 +97,11 @@ public class RobotsTests : RendererTest
         Assert.Equal(1.25f, Cbor.Deserialize<FloatMessage>(tof.Payload).Value);
         Assert.Equal(new[] { session, session, session }, new[] { jpeg.SessionId, imuFrame.SessionId, tof.SessionId });
 
+        // Three readbacks in a row fail: each request goes back to the pool, and the camera captures again.
+        Host.FailReadbacks(3);
+        engine.PublishSession(Gates("camera_0"));
+        Assert.NotNull(Await($"sensor:/{V0}/camera_0", 2));
+
         // Between two frames the vehicle moves forward and turns: the IMU follows.
         engine.PublishSession(("frames", "frames:\n" + Frame(V0, "x: 1.02, y: 0.5, yaw: -0.1")), Gates("imu_0"));
         imu = Cbor.Deserialize<IMUMessage>(Await($"sensor:/{V0}/imu_0", 2).Payload);

@@ -218,6 +218,9 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
+
+        // Frees the texture's GPU memory; with no renderer there is none.
+        public void Release() { }
     }
 
     public static class Graphics
@@ -372,7 +375,8 @@ namespace UnityEngine.Rendering
     }
 
     // The read back frame is zeroed, as a camera with no renderer draws nothing; it completes at
-    // the end of the frame.
+    // the end of the frame. A readback the host makes fail (Host.FailReadbacks) completes with an
+    // error and leaves its output as it was.
     public static class AsyncGPUReadback
     {
         public static AsyncGPUReadbackRequest RequestIntoNativeArray<T>(ref Unity.Collections.NativeArray<T> output, Texture src,
@@ -381,9 +385,9 @@ namespace UnityEngine.Rendering
             var target = output;
             Host.AtEndOfFrame(() =>
             {
-                bool created = target.IsCreated;
-                if (created) target.Clear();
-                callback(new AsyncGPUReadbackRequest { hasError = !created, done = true });
+                bool created = target.IsCreated, failed = Host.failingReadbacks > 0 && Host.failingReadbacks-- > 0;
+                if (created && !failed) target.Clear();
+                callback(new AsyncGPUReadbackRequest { hasError = !created || failed, done = true });
             });
             return new AsyncGPUReadbackRequest();
         }

@@ -46,6 +46,11 @@ namespace UnityEngine
 
         internal static bool TryGetResource(string path, out Object asset) => resources.TryGetValue(path, out asset);
 
+        internal static int failingReadbacks;
+
+        // Makes the next `count` GPU readbacks complete with an error, as one does when the GPU fails it.
+        public static void FailReadbacks(int count) => failingReadbacks = count;
+
         // The window's close button: asks to quit as Application.Quit does, at the next frame.
         public static void RequestClose() => closeRequested = true;
 
@@ -294,6 +299,7 @@ namespace UnityEngine
             resources.Clear();
             lock (endOfFrame) endOfFrame.Clear();
             lock (destroyQueue) destroyQueue.Clear();
+            failingReadbacks = 0;
             pendingScene = null;
             currentScene = null;
             quit = false;

@@ -101,7 +101,11 @@ public class CameraNodeAsync : CameraNodeAbs
         }
 
         // There are free resources, so getting it
-        var request = freeRequests.Dequeue();
+        CameraFrameRequest request;
+        lock (freeRequests)
+        {
+            request = freeRequests.Dequeue();
+        }
         request.Acquire(App.sessionID);
         CameraOn(request.textureRect);
 
@@ -194,6 +198,10 @@ public class CameraNodeAsync : CameraNodeAbs
                 {
                     request = activeRequests.Dequeue();
                     request.Clean();
+                    lock (freeRequests)
+                    {
+                        freeRequests.Enqueue(request);
+                    }
                     request = null;
                     OpenGate();
                 }
@@ -210,7 +218,10 @@ public class CameraNodeAsync : CameraNodeAbs
             var sessionId = request.sessionID;
             request.Release();
             request.Clean();
-            freeRequests.Enqueue(request);
+            lock (freeRequests)
+            {
+                freeRequests.Enqueue(request);
+            }
             return new Tuple<uint, Color32[]>(sessionId, request.frameRaw);
         }
 
