@@ -69,7 +69,7 @@ public class RobotsTests : RendererTest
     {
         Host.SetResource("Robots/DB21", Vehicle());
         string[] both = { V0, "map_0/vehicle_1" };
-        Load(Frame(V0, "x: 1, y: 0.5") + Frame("map_0/vehicle_1", "x: 2, y: 0.5"),
+        Load(Frame(V0, "x: 1, y: 0.5, yaw: 0.05") + Frame("map_0/vehicle_1", "x: 2, y: 0.5"),
             ("vehicles", $"  {V0}: {{configuration: DB21M, color: red}}\n  map_0/vehicle_1: {{configuration: DB21M, color: blue}}\n"),
             ("cameras", string.Concat(both.Select(v => $"  {v}/camera_0: {Cam}\n"))),
             ("imus", string.Concat(both.Select(v => $"  {v}/imu_0: {{name: imu, frequency: 50}}\n"))),
@@ -91,8 +91,8 @@ public class RobotsTests : RendererTest
         var info = StbImageSharp.ImageInfo.FromStream(new System.IO.MemoryStream(jpeg.Payload)).Value;
         Assert.Equal((64, 48), (info.Width, info.Height));
         var imuFrame = Await($"sensor:/{V0}/imu_0");
-        var imu = Cbor.Deserialize<IMUMessage>(imuFrame.Payload); // at rest: gravity only
-        Assert.Equal(new[] { 0f, 0f, 9.81f, 0f, 0f, 0f }, new[] { imu.AX, imu.AY, imu.AZ, imu.WX, imu.WY, imu.WZ });
+        var imu = Cbor.Deserialize<IMUMessage>(imuFrame.Payload); // at rest: gravity only, along y (up)
+        Assert.Equal(new[] { 0f, 9.81f, 0f, 0f, 0f, 0f }, new[] { imu.AX, imu.AY, imu.AZ, imu.WX, imu.WY, imu.WZ });
         var tof = Await($"sensor:/{V0}/tof_0");
         Assert.Equal(1.25f, Cbor.Deserialize<FloatMessage>(tof.Payload).Value);
         Assert.Equal(new[] { session, session, session }, new[] { jpeg.SessionId, imuFrame.SessionId, tof.SessionId });
@@ -102,10 +102,16 @@ public class RobotsTests : RendererTest
         engine.PublishSession(Gates("camera_0"));
         Assert.NotNull(Await($"sensor:/{V0}/camera_0", 2));
 
-        // Between two frames the vehicle moves forward and turns: the IMU follows.
-        engine.PublishSession(("frames", "frames:\n" + Frame(V0, "x: 1.02, y: 0.5, yaw: -0.1")), Gates("imu_0"));
+        // Between two frames the vehicle moves forward and turns across yaw 0 (Euler 357 to 3 degrees): the IMU follows.
+        engine.PublishSession(("frames", "frames:\n" + Frame(V0, "x: 1.02, y: 0.5, yaw: -0.05")), Gates("imu_0"));
         imu = Cbor.Deserialize<IMUMessage>(Await($"sensor:/{V0}/imu_0", 2).Payload);
         Assert.True(imu.AX > 0 && imu.WY > 0);
+        // At rest, rolled: gravity in the sensor's own axes.
+        engine.PublishSession(("frames", "frames:\n" + Frame(V0, "x: 1.02, y: 0.5, roll: 0.5")));
+        Host.RunFor(0.1f);
+        engine.PublishSession(Gates("imu_0"));
+        imu = Cbor.Deserialize<IMUMessage>(Await($"sensor:/{V0}/imu_0", 3).Payload);
+        Assert.True(Near(new Vector3(imu.AX, imu.AY, imu.AZ), 9.81f * Self(V0).Find("imu").InverseTransformDirection(Vector3.up)));
         Assert.DoesNotContain(engine.DataOut, d => d.Topic.Contains("vehicle_1"));
     }
 

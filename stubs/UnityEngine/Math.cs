@@ -27,6 +27,13 @@ namespace UnityEngine
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
         public static float PingPong(float t, float length) => length - Abs(Repeat(t, length * 2f) - length);
 
+        // The shortest difference from one angle to another, in degrees in (-180, 180].
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = Repeat(target - current, 360f);
+            return delta > 180f ? delta - 360f : delta;
+        }
+
         public static float SmoothStep(float from, float to, float t)
         {
             t = Clamp01(t);

@@ -58,9 +58,10 @@ public class IMUNode : SensorNodeAbs
     {
         linearVelocity = transform.InverseTransformDirection(transform.position - previousPosition) / Time.deltaTime;
         linearAcceleration = (linearVelocity - previousLinearVelocity) / Time.deltaTime;
-        linearAcceleration.z += 9.81f;
+        linearAcceleration += transform.InverseTransformDirection(Vector3.up) * 9.81f;
 
-        angularVelocity = transform.InverseTransformDirection(transform.rotation.eulerAngles - previousRotation) / Time.deltaTime;
+        var rotationDelta = transform.rotation.eulerAngles - previousRotation;
+        angularVelocity = transform.InverseTransformDirection(new Vector3(Mathf.DeltaAngle(0, rotationDelta.x), Mathf.DeltaAngle(0, rotationDelta.y), Mathf.DeltaAngle(0, rotationDelta.z))) / Time.deltaTime;
 
         base.Update();
 
