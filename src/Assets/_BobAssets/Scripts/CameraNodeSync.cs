@@ -32,6 +32,8 @@ public class CameraNodeSync : CameraNodeAbs
         RenderTexture sceneTexture = renderingConfiguration.LensDistortion ? textureDist : textureRect;
 
         var current = RenderTexture.active;
+        if (renderingConfiguration.LensDistortion)
+            Graphics.Blit(textureRect, textureDist, distortionMaterial, 0);
         RenderTexture.active = sceneTexture;
         canvas.ReadPixels(sizeFinal, 0, 0, false);
         RenderTexture.active = current;
@@ -45,13 +47,6 @@ public class CameraNodeSync : CameraNodeAbs
     protected override void OnGateOpen()
     {
         CameraOn(textureRect);
-
-        if (renderingConfiguration.LensDistortion)
-        {
-            var current = RenderTexture.active;
-            Graphics.Blit(textureRect, textureDist, distortionMaterial, 0);
-            RenderTexture.active = current;
-        }
     }
 
     protected override System.Tuple<uint, Color32[]> GetFrame()
