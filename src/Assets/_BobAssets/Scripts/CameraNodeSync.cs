@@ -24,6 +24,14 @@ public class CameraNodeSync : CameraNodeAbs
         textureDist.antiAliasing = 2;
     }
 
+    protected void OnDestroy()
+    {
+        RenderPipelineManager.endCameraRendering -= OnEndCameraRendering;
+        base.OnDestroy();
+        textureRect.Release();
+        textureDist.Release();
+    }
+
     void OnEndCameraRendering(ScriptableRenderContext context, Camera camera)
     {
         if (camera != cameraComponent)

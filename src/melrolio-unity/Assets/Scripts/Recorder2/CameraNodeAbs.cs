@@ -26,6 +26,7 @@ public abstract class CameraNodeAbs : SensorNodeAbs
     protected readonly AutoResetEvent newFrameEvent = new(false);
 
     private Thread worker;
+    private volatile bool destroyed;
 
     private readonly float farClippingPlane = 20.0F;
     private readonly DateTime epoch = new(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -140,6 +141,14 @@ public abstract class CameraNodeAbs : SensorNodeAbs
         base.Update();
     }
 
+    protected void OnDestroy()
+    {
+        // Stop the image worker, then free its event
+        destroyed = true;
+        worker?.Join();
+        newFrameEvent.Dispose();
+    }
+
     protected void CameraOff()
     {
         cameraComponent.targetTexture = null;
@@ -157,7 +166,7 @@ public abstract class CameraNodeAbs : SensorNodeAbs
         byte[] jpeg = null;
         var getEvent = false;
 
-        while (!App.IsShutdown())
+        while (!App.IsShutdown() && !destroyed)
         {
             // Try to get processed frame
             if (getEvent)

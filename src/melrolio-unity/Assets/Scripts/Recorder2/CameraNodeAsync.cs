@@ -231,6 +231,7 @@ public class CameraNodeAsync : CameraNodeAbs
 
     protected void OnDestroy()
     {
+        base.OnDestroy();
         try
         {
             lock (frameLock)
@@ -248,6 +249,11 @@ public class CameraNodeAsync : CameraNodeAbs
         catch (System.InvalidOperationException e)
         {
             Debug.LogWarning(string.Format("InvalidOperationException during frame dispose: {0}", e));
+        }
+        foreach (var request in requestsPool)
+        {
+            request.textureRect.Release();
+            request.textureDist.Release();
         }
     }
 }
