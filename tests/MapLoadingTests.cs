@@ -204,13 +204,15 @@ public class MapLoadingTests : RendererTest
         var loader = MainScene(App.MapSource.LOCAL_FILESYSTEM, maps, "small");
         Host.Frame();
 
-        // A layer that does not decode stops the load before any layer is applied.
-        Assert.Contains(Logs(), l => l.StartsWith("[ERROR]: LayerDecodingException[terrain]: Failed to parse layer 'terrain' from YAML string."));
+        // A layer that does not decode stops the load before any layer is applied, once: the map is not READY.
+        Host.Frame();
+        Assert.Single(Logs(), l => l.StartsWith("[ERROR]: LayerDecodingException[terrain]: Failed to parse layer 'terrain' from YAML string."));
         Assert.Equal(0, loader.origin.transform.childCount);
+        Assert.Equal(App.AppStatus.INITIALIZED, App.status);
 
-        // Decodable again, the map loads; a frame in an unknown unit is logged and put at its parent's origin.
+        // Decodable again and the loader enabled again, the map loads; a frame in an unknown unit is logged and put at its parent's origin.
         File.WriteAllText(Path.Combine(maps, "small", "terrain.yaml"), "terrain:\n  terrain_0: {visible: true}\n");
-        App.status = App.AppStatus.INITIALIZED;
+        loader.enabled = true;
         Host.Frame();
         Assert.Equal(App.AppStatus.READY, App.status);
         Assert.Contains("[ERROR]: Frame unit 'feet' not recognized. Supported are ['meters', 'tiles'].", Logs());

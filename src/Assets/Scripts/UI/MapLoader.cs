@@ -111,6 +111,7 @@ public class MapLoader : MonoBehaviour
                 catch (Exception exception)
                 {
                     AppConsole.LogError(exception.Message);
+                    enabled = false;
                     return;
                 }
             }
@@ -130,6 +131,8 @@ public class MapLoader : MonoBehaviour
         App.Settings.origin = origin.transform;
 
         LoadMap();
+        if (!enabled)
+            return; // a layer failed to parse: the map is not loaded
 
         Bounds worldBounds = new Bounds();
         foreach (KeyValuePair<string, TileMapEntity> item in App.Settings.map.TileMaps)
