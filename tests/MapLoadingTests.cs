@@ -90,6 +90,7 @@ public class MapLoadingTests : RendererTest
             Directory.CreateDirectory(baked);
             foreach (string file in Directory.GetFiles(sample, "*.yaml"))
                 File.Copy(file, Path.Combine(baked, Path.GetFileName(file)));
+            Host.SetResource("Maps/sample/assets/billboards/duckie", new Texture2D(1, 1));
             location = null;
         }
         TilePrefab();
@@ -145,6 +146,8 @@ public class MapLoadingTests : RendererTest
         Assert.Equal(new[] { "map_0/vehicle_0" }, App.Settings.assignedRobots.ToArray());
         Assert.True(App.Settings.interactive);
         Assert.Equal(App.EngineMode.REALTIME, App.Settings.engineMode);
+        if (source == App.MapSource.BAKED_RESOURCES)
+            Assert.True(App.Settings.map.HasAsset("billboards", "duckie.png"), "the baked asset is there");
     }
 
     private const string Frames = "frames:\n  map_0:\n    pose: {x: 0, y: 0, z: 0, roll: 0, pitch: 0, yaw: 0}\n" +

@@ -64,7 +64,7 @@ public class BakedResourceMap : Map {
     /// <returns>True if the asset exists, false otherwise</returns>
     public override bool HasAsset(string assetPath) {
         string file = GetAssetResourcePath(assetPath);
-        return System.IO.File.Exists(file);
+        return Resources.Load(file.RemoveFileExtension()) != null;
     }
 
     /// <summary>
