@@ -221,5 +221,8 @@ public class MapLoadingTests : RendererTest
         Assert.Contains("[ERROR]: Frame unit 'feet' not recognized. Supported are ['meters', 'tiles'].", Logs());
         Near(Vector3.zero, loader.origin.transform.Find("map_0/odd").position, "map_0/odd");
         Assert.True(loader.terrain0.activeSelf);
+
+        // Find with a prefix and no field gives the first entity under the prefix.
+        Assert.Equal("map_0/odd", App.Settings.map.Find<FrameEntity>("Frames", "map_0", Tuple.Create<string, string>(null, null)).Item1);
     }
 }

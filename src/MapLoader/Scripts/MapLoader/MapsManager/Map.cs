@@ -122,6 +122,9 @@ public abstract class Map {
                         return new Tuple<string, T>(pair.Key, pair.Value);
                     }
                 }
+                else {
+                    return new Tuple<string, T>(pair.Key, pair.Value);
+                }
             }
         }
         return new Tuple<string, T>(null, null);
