@@ -142,7 +142,7 @@ public class MapLoaderUtils : MonoBehaviour
                                 break;
 
                             case "tiles":
-                                string parentKey = frame.Key.Substring(0, frame.Key.LastIndexOf('/'));
+                                string parentKey = frame.Key.Substring(0, Math.Max(frame.Key.LastIndexOf('/'), 0));
                                 if (!map.TileMaps.ContainsKey(parentKey))
                                 {
                                     AppConsole.LogError($"Frame '{frame.Key}' uses 'unit=tiles' so it was expected to be a direct child of a TileMap with key '{parentKey}' but no such TileMap was found.");
@@ -182,7 +182,7 @@ public class MapLoaderUtils : MonoBehaviour
                     foreach (var tile in map.Tiles)
                     {
                         Transform parentFrame = CreateFramesTree(tile.Key);
-                        string parentKey = tile.Key.Substring(0, tile.Key.LastIndexOf('/'));
+                        string parentKey = tile.Key.Substring(0, Math.Max(tile.Key.LastIndexOf('/'), 0));
                         if (!map.TileMaps.ContainsKey(parentKey))
                         {
                             AppConsole.LogError($"Tile '{tile.Key}' was expected to be a direct child of a TileMap with key '{parentKey}' but no such TileMap was found.");
