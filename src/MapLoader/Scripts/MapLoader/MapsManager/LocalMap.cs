@@ -86,7 +86,7 @@ public class LocalMap : Map {
             throw new LayerNotFoundException(layer);
         }
 
-        return new System.IO.StreamReader(path).ReadToEnd();
+        return System.IO.File.ReadAllText(path);
     }
 
     public string GetAssetFilePath(string key, string assetName) {
