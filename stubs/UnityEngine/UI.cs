@@ -135,7 +135,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     // Real HTTP through HttpClient; the request completes on its own.
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
 
@@ -158,6 +158,9 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, HttpMethod.Get);
         public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, HttpMethod.Head);
+
+        // Nothing native to release here.
+        public void Dispose() { }
 
         public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s.Replace('+', ' '));
 

@@ -41,7 +41,7 @@ public class RemoteHTTPMap : Map {
     }
 
     public override string LoadLayer(string layer) {
-        string url = System.IO.Path.Combine(App.Settings.mapsLocation, App.Settings.mapName, layer + ".yaml");
+        string url = string.Join("/", App.Settings.mapsLocation, App.Settings.mapName, layer + ".yaml");
 
         KeyValuePair<int, string> res = GET(url);
         if (res.Key == 200) {
@@ -55,35 +55,35 @@ public class RemoteHTTPMap : Map {
     }
 
     public override byte[] ReadAsset(string key, string assetName) {
-        string assetPath = System.IO.Path.Combine(key, assetName);
+        string assetPath = string.Join("/", key, assetName);
         return ReadAsset(assetPath);
     }
 
     public override bool HasAsset(string key, string assetName) {
-        string assetPath = System.IO.Path.Combine(key, assetName);
+        string assetPath = string.Join("/", key, assetName);
         return HasAsset(assetPath);
     }
 
     public override string ReadAssetAsString(string key, string assetName) {
-        string assetPath = System.IO.Path.Combine(key, assetName);
+        string assetPath = string.Join("/", key, assetName);
         return ReadAssetAsString(assetPath);
     }
 
     private string GetAssetFileURL(string assetPath) {
-        return System.IO.Path.Combine(
+        return string.Join("/",
             App.Settings.mapsLocation, App.Settings.mapName, "assets", assetPath
         );
     }
     
     private int HEAD(string url) {
-        UnityWebRequest request = UnityWebRequest.Head(url);
+        using UnityWebRequest request = UnityWebRequest.Head(url);
         request.SendWebRequest();
         do {} while (!request.isDone);
         return (int)request.responseCode;
     }
 
     private KeyValuePair<int, string> GET(string url) {
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         request.SendWebRequest();
         do {} while(!request.isDone);
         if (request.result == UnityWebRequest.Result.Success) {
@@ -92,7 +92,7 @@ public class RemoteHTTPMap : Map {
         return new KeyValuePair<int, string>((int)request.responseCode, null);
     }
     private KeyValuePair<int, byte[]> rawGET(string url) {
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         request.SendWebRequest();
         do {} while(!request.isDone);
 
