@@ -202,25 +202,27 @@ public class MapLoadingTests : RendererTest
     [Fact]
     public void UndecodableLayersAndUnknownUnitsAreLogged()
     {
-        string maps = WriteMap("small", ("frames", Frames), ("tile_maps", TileMaps), ("tiles", Tiles),
+        string maps = WriteMap("small", ("frames", "frames:\n  map_0: {pose: maybe}\n"), ("tile_maps", TileMaps), ("tiles", Tiles),
             ("terrain", "terrain:\n  terrain_0: {visible: maybe}\n"));
         var loader = MainScene(App.MapSource.LOCAL_FILESYSTEM, maps, "small");
         Host.Frame();
-
-        // A layer that does not decode stops the load before any layer is applied, once: the map is not READY.
         Host.Frame();
-        Assert.Single(Logs(), l => l.StartsWith("[ERROR]: LayerDecodingException[terrain]: Failed to parse layer 'terrain' from YAML string."));
+
+        // A required layer that does not decode stops the loader, once, before any layer is applied: the map is not READY.
+        Assert.Single(Logs(), l => l.StartsWith("[ERROR]: LayerDecodingException[frames]: Failed to parse layer 'frames' from YAML string."));
         Assert.Equal(0, loader.origin.transform.childCount);
         Assert.Equal(App.AppStatus.INITIALIZED, App.status);
 
-        // Decodable again and the loader enabled again, the map loads; a frame in an unknown unit is logged and put at its parent's origin.
-        File.WriteAllText(Path.Combine(maps, "small", "terrain.yaml"), "terrain:\n  terrain_0: {visible: true}\n");
+        // Decodable again and the loader enabled again, the map loads without the optional layer that does not decode;
+        // a frame in an unknown unit is logged and put at its parent's origin.
+        File.WriteAllText(Path.Combine(maps, "small", "frames.yaml"), Frames);
         loader.enabled = true;
         Host.Frame();
         Assert.Equal(App.AppStatus.READY, App.status);
+        Assert.Contains(Logs(), l => l.StartsWith("[ERROR]: LayerDecodingException[terrain]: Failed to parse layer 'terrain' from YAML string."));
         Assert.Contains("[ERROR]: Frame unit 'feet' not recognized. Supported are ['meters', 'tiles'].", Logs());
         Near(Vector3.zero, loader.origin.transform.Find("map_0/odd").position, "map_0/odd");
-        Assert.True(loader.terrain0.activeSelf);
+        Assert.False(loader.terrain0.activeSelf);
 
         // Find with a prefix and no field gives the first entity under the prefix.
         Assert.Equal("map_0/odd", App.Settings.map.Find<FrameEntity>("Frames", "map_0", Tuple.Create<string, string>(null, null)).Item1);

@@ -111,8 +111,11 @@ public class MapLoader : MonoBehaviour
                 catch (Exception exception)
                 {
                     AppConsole.LogError(exception.Message);
-                    enabled = false;
-                    return;
+                    if (required)
+                    {
+                        enabled = false;
+                        return;
+                    }
                 }
             }
         }
@@ -132,7 +135,7 @@ public class MapLoader : MonoBehaviour
 
         LoadMap();
         if (!enabled)
-            return; // a layer failed to parse: the map is not loaded
+            return; // a required layer failed to parse: the map is not loaded
 
         Bounds worldBounds = new Bounds();
         foreach (KeyValuePair<string, TileMapEntity> item in App.Settings.map.TileMaps)
