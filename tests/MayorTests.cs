@@ -28,6 +28,7 @@ public class MayorTests : RendererTest
         var head = Child(mayor, "Head", new Vector3(0f, 0.02f, 0f));
         var movement = mayor.AddComponent<PlayerMovement>();
         movement.controller = mayor.AddComponent<CharacterController>();
+        (movement.groundChecks, movement.groundDistance) = (new[] { Child(mayor, "Ground Check").transform }, 0.01f);
         (movement.mayorHead, movement.mayorBody) = (head, Child(mayor, "Body"));
         movement.firstPersonView = Child(head, "First Person View", new Vector3(0f, 0.01f, 0.01f));
         movement.thirdPersonView = Child(mayor, "Third Person View", new Vector3(0f, 0.3f, -0.4f), Quaternion.Euler(35f, 0f, 0f));
@@ -171,6 +172,22 @@ public class MayorTests : RendererTest
         Assert.True(Vector3.Dot(walked, ahead) > 0.05f, $"walked {walked} along {ahead}");
         Assert.True(Vector3.Cross(walked, ahead).magnitude < 1e-3f, $"walked {walked} along {ahead}");
         Near(walked, Flat(camera.transform.position - cameraStart));
+
+        // Standing on the map, the mayor jumps from the ground and comes back down, but gets no new lift in mid-air.
+        // The release frame lasts 1/30 s, so that its rise leaves the 1 cm ground check.
+        Assert.Equal((0f, 0f), (mayor.velocity.y, mayor.transform.position.y));
+        Input.SetKey(KeyCode.Space, true);
+        Host.Frame();
+        Input.SetKey(KeyCode.Space, false);
+        System.Threading.Thread.Sleep(1000 / 30);
+        Host.Frame();
+        Assert.Equal(0.5f, mayor.velocity.y);
+        Assert.True(Host.RunUntil(() => mayor.transform.position.y > 0.05f, 2));
+        float rising = mayor.velocity.y;
+        Press(KeyCode.Space);
+        Assert.InRange(mayor.velocity.y, 0f, rising);
+        Assert.True(Host.RunUntil(() => mayor.velocity.y == 0f, 3));
+        Assert.InRange(mayor.transform.position.y, -0.05f, 0.01f);
 
         Press(KeyCode.C);
         Assert.Equal(App.PointOfView.FIRST_PERSON, App.Mayor.pointOfView);

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: rendering, lights, meshes, textures and physics components for a
 // program with no renderer and no physics engine. A camera renders a blank frame; rays hit nothing;
-// collision and trigger messages come only from the host (GameObject.SendMessage).
+// a sphere touches only the ground; collision and trigger messages come only from the host (GameObject.SendMessage).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -324,7 +324,8 @@ namespace UnityEngine
         public Transform transform;
     }
 
-    // No physics engine: rays and spheres hit nothing.
+    // No physics engine: rays hit nothing, and the only thing a sphere touches is the ground, the
+    // plane at the origin's height (y = 0) on which the map lies, whatever the layer mask.
     public static class Physics
     {
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
@@ -335,7 +336,7 @@ namespace UnityEngine
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray.origin, ray.direction, out hitInfo, float.PositiveInfinity);
 
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask) => false;
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask) => position.y - radius <= 0f;
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
     }
