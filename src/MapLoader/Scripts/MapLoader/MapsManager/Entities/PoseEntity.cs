@@ -12,6 +12,6 @@ public class PoseEntity : MapEntityAbs {
         return new Vector3(X, Z, Y);
     }
     public Quaternion ToUnityRotation() {
-        return Quaternion.Euler(57.29578f * -Roll, 57.29578f * -Yaw, 57.29578f * -Pitch);
+        return Quaternion.Euler(Mathf.Rad2Deg * -Roll, Mathf.Rad2Deg * -Yaw, Mathf.Rad2Deg * -Pitch);
     }
 }
