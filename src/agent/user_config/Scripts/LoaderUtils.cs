@@ -276,7 +276,7 @@ public class MapLoaderUtils : MonoBehaviour
 
             case "citizens":
                 {
-                    GameObject prefab = Resources.Load("Duckie/Citizen", typeof(GameObject)) as GameObject;
+                    GameObject prefab = Resources.Load(CitizenEntity.prefabID, typeof(GameObject)) as GameObject;
                     foreach (var item in map.Citizens)
                     {
                         Transform parentFrame = CreateFramesTree(item.Key);
@@ -310,7 +310,7 @@ public class MapLoaderUtils : MonoBehaviour
 
             case "billboards":
                 {
-                    GameObject prefab = Resources.Load("Billboard", typeof(GameObject)) as GameObject;
+                    GameObject prefab = Resources.Load(BillboardEntity.prefabID, typeof(GameObject)) as GameObject;
                     foreach (var item in map.Billboards)
                     {
                         Transform parentFrame = CreateFramesTree(item.Key);
