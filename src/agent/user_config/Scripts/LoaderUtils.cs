@@ -280,7 +280,7 @@ public class MapLoaderUtils : MonoBehaviour
                     foreach (var item in map.Citizens)
                     {
                         Transform parentFrame = CreateFramesTree(item.Key);
-                        GameObject go = Instantiate(prefab, parentFrame) as GameObject;
+                        GameObject go = Instantiate(prefab, parentFrame);
                         go.name = "self";
                         go.SetLayerRecursively(App.unityLayers["Elements"]);
                         go.GetComponent<CollidableElement>().key = item.Key;
@@ -314,7 +314,7 @@ public class MapLoaderUtils : MonoBehaviour
                     foreach (var item in map.Billboards)
                     {
                         Transform parentFrame = CreateFramesTree(item.Key);
-                        GameObject go = Instantiate(prefab, parentFrame) as GameObject;
+                        GameObject go = Instantiate(prefab, parentFrame);
                         go.name = "self";
                         go.SetLayerRecursively(App.unityLayers["Elements"]);
                         go.GetComponent<BillboardBehavior>().key = item.Key;
