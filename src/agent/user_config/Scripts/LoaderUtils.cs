@@ -412,9 +412,8 @@ public class MapLoaderUtils : MonoBehaviour
                 {
                     foreach (var item in map.Markers)
                     {
-                        var key = item.Key;
                         MarkerBehavior marker;
-                        if (!MarkersManager.TryGetMarker(key, out marker))
+                        if (!MarkersManager.TryGetMarker(item.Key, out marker))
                         {
                             if (item.Value.Action == MarkerAction.ADD)
                             {
@@ -427,7 +426,7 @@ public class MapLoaderUtils : MonoBehaviour
                                     go.SetLayerRecursively(App.unityLayers["Marker"]);
                                     marker = go.GetComponent<MarkerBehavior>();
                                     marker.key = item.Key;
-                                    MarkersManager.Add(key, marker);
+                                    MarkersManager.Add(item.Key, marker);
                                 }
                             }
                         }
