@@ -10,7 +10,7 @@ public class MarkerEntity : MapEntityAbs {
         TEXT = 5,
         TRAJECTORY = 6
     }
-    public MarkerEntity.MarkerType Type { get; set; } 
+    public MarkerType Type { get; set; } 
     public MarkerAction Action { get; set; }
     public Vector3 Scale { get; set; }
     public Color Color { get; set; }
