@@ -559,7 +559,7 @@ public class AppLauncher : MonoBehaviour
     private static bool OnQuitWindowPressed()
     {
         // App shutdown triggered by `Escape` press?
-        if ((int) App.status >= (int) App.AppStatus.SHUTTING_DOWN)
+        if (App.status >= App.AppStatus.SHUTTING_DOWN)
         {
             return true;
         }
