@@ -44,7 +44,7 @@ public abstract class CBORSerializable
                     + "not work as expected."
             );
         }
-        return (CBORSerializable) Cbor.Deserialize<T>(data);
+        return Cbor.Deserialize<T>(data);
     }
 }
 
@@ -56,8 +56,7 @@ public abstract class CBORSerializableConverterAbs<T> : ICborConverter<T>
 
     object ICborConverter.Read(ref CborReader reader)
     {
-        T objVal = Read(ref reader);
-        return objVal;
+        return Read(ref reader);
     }
     public void Write(ref CborWriter writer, T value, LengthMode lengthMode)
     {
