@@ -28,10 +28,10 @@ public class ApplicationConfiguration
         AppConsole.LogInfo($"URL: {url}");
         String qs = url.Substring(url.IndexOf("?") + 1);
         AppConsole.LogInfo($"\tQuery String: {qs}");
-        var p = qs.Split('&').Select(p => p.Split('=', 2)).GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.First().ElementAtOrDefault(1) ?? "");
-        AppConsole.LogInfo($"\tParameters[{p.Count}]: " + string.Join(", ", p.Keys));
+        var parameters = qs.Split('&').Select(p => p.Split('=', 2)).GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.First().ElementAtOrDefault(1) ?? "");
+        AppConsole.LogInfo($"\tParameters[{parameters.Count}]: " + string.Join(", ", parameters.Keys));
 
-        if (p.TryGetValue("config", out string b64Config))
+        if (parameters.TryGetValue("config", out string b64Config))
         {
             AppConsole.LogInfo($"\tBase64 Configuration: {b64Config}");
             var jsonConfig = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(b64Config));
@@ -42,31 +42,31 @@ public class ApplicationConfiguration
         {
             var config = new ApplicationConfiguration();
 
-            if (!p.ContainsKey("map_name"))
+            if (!parameters.ContainsKey("map_name"))
             {
                 AppConsole.LogError("The 'map_name' parameter is missing from the URL query string.");
                 return null;
             }
-            config.mapName = p["map_name"];
-            if (p.TryGetValue("map_location", out string mapLocation))
+            config.mapName = parameters["map_name"];
+            if (parameters.TryGetValue("map_location", out string mapLocation))
             {
                 config.mapLocation = mapLocation;
             }
-            if (p.TryGetValue("start_step", out string rtp) && !int.TryParse(rtp, out config.startStep))
+            if (parameters.TryGetValue("start_step", out string startStep) && !int.TryParse(startStep, out config.startStep))
             {
                 AppConsole.LogError("The 'start_step' parameter is not a valid integer.");
             }
-            if (p.TryGetValue("stop_step", out string stp) && !int.TryParse(stp, out config.stopStep))
+            if (parameters.TryGetValue("stop_step", out string stopStep) && !int.TryParse(stopStep, out config.stopStep))
             {
                 AppConsole.LogError("The 'stop_step' parameter is not a valid integer.");
                 config.stopStep = new ApplicationConfiguration().stopStep;
             }
-            if (p.TryGetValue("frame_rate", out string fmr) && !int.TryParse(fmr, out config.frameRate))
+            if (parameters.TryGetValue("frame_rate", out string frameRate) && !int.TryParse(frameRate, out config.frameRate))
             {
                 AppConsole.LogError("The 'frame_rate' parameter is not a valid integer.");
                 config.frameRate = new ApplicationConfiguration().frameRate;
             }
-            if (p.TryGetValue("show_tutorial", out string st) && !bool.TryParse(st.ToTitle(), out config.showTutorial))
+            if (parameters.TryGetValue("show_tutorial", out string showTutorial) && !bool.TryParse(showTutorial.ToTitle(), out config.showTutorial))
             {
                 AppConsole.LogError("The 'show_tutorial' parameter is not a valid boolean.");
                 config.showTutorial = new ApplicationConfiguration().showTutorial;
