@@ -5,16 +5,16 @@ using UnityEngine;
 
 public static class TransformExtension
 {
-    public static TransformData ToTransformData(this Transform v)
+    public static TransformData ToTransformData(this Transform tf)
     {
         return new TransformData
         {
-            position = v.position,
-            localPosition = v.localPosition,
-            rotation = v.rotation,
-            localRotation = v.localRotation,
-            localScale = v.localScale,
-            parent = v.parent
+            position = tf.position,
+            localPosition = tf.localPosition,
+            rotation = tf.rotation,
+            localRotation = tf.localRotation,
+            localScale = tf.localScale,
+            parent = tf.parent
         };
     }
     /// <summary>

@@ -90,14 +90,14 @@ public static class T2Profiler
 
     public static T2ProfilerContext Profile(string key)
     {
-        if (_contexts.TryGetValue(key, out T2ProfilerContext s))
+        if (_contexts.TryGetValue(key, out T2ProfilerContext context))
         {
             Tick(key);
-            return s;
+            return context;
         }
-        s = new T2ProfilerContext(key);
-        _contexts[key] = s;
-        return s;
+        context = new T2ProfilerContext(key);
+        _contexts[key] = context;
+        return context;
     }
 
     // ------------------------------------------------------------------------ Info Utilities
