@@ -128,17 +128,17 @@ public static class ControlOutConnector
                         socket.SendMoreFrame(request.Topic).SendFrame(request.Data);
                         
                         // get the reply
-                        string utstring;
+                        string topic;
                         byte[] message;
                         if (request.Timeout < 0)
                         {
-                            utstring = socket.ReceiveFrameString();
+                            topic = socket.ReceiveFrameString();
                             message = socket.ReceiveFrameBytes();
                         }
                         else 
                         {
                             var timeout = TimeSpan.FromSeconds(request.Timeout);
-                            if (!socket.TryReceiveFrameString(timeout, out utstring))
+                            if (!socket.TryReceiveFrameString(timeout, out topic))
                             {
                                 request.TimeoutCallback?.Invoke();
                                 continue;
@@ -151,7 +151,7 @@ public static class ControlOutConnector
                         }
 
                         // process the incoming message here (there might be no incoming message)
-                        var (protocol, key) = CommunicationUtils.ParseTopic(utstring);
+                        var (protocol, key) = CommunicationUtils.ParseTopic(topic);
                         request.Callback?.Invoke(protocol, key, message);
                         total_messages_received += 1;
                     }
