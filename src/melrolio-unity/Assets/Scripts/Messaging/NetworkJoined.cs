@@ -49,7 +49,6 @@ public class NetworkEndpointListConverter : ICborArrayReader<List<NetworkEndpoin
 
     public void ReadArrayItem(ref CborReader reader, ref List<NetworkEndpoint> context)
     {
-        NetworkEndpoint res = Cbor.Deserialize<NetworkEndpoint>(reader.ReadByteString().ToArray());
-        context.Add(res);
+        context.Add(Cbor.Deserialize<NetworkEndpoint>(reader.ReadByteString().ToArray()));
     }
 }
