@@ -73,10 +73,10 @@ public static class DataOutConnector
                 Payload = blob,
                 Timestamp = timestamp,
             };
-            var mpPayload = payload.Serialize();
+            var rawPayload = payload.Serialize();
 
             string topic = CommunicationUtils.CompileTopic(protocol, key);
-            socket.SendMoreFrame(topic).SendFrame(mpPayload, false);
+            socket.SendMoreFrame(topic).SendFrame(rawPayload, false);
         }
     }
 }
