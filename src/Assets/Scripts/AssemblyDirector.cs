@@ -211,15 +211,15 @@ public class AssemblyDirector: MonoBehaviour
 		foreach (var compEntry in map.AssemblyComponents)
 		{
 			var parts = new List<GameObject>();
-			int partCount = -1;
-			foreach (var obj in compEntry.Value.Parts)
+			int partIndex = -1;
+			foreach (var partPath in compEntry.Value.Parts)
 			{
-				partCount += 1;
-				var part = GameObject.Find(robotPath + "/" + obj.TrimStart('/'));
+				partIndex += 1;
+				var part = GameObject.Find(robotPath + "/" + partPath.TrimStart('/'));
 
 				if (part == null)
 				{
-					AppConsole.LogWarning($"Component '{compEntry.Key}' part #{partCount} not found in"
+					AppConsole.LogWarning($"Component '{compEntry.Key}' part #{partIndex} not found in"
 						+ " the scene.");
 					continue;
 				}
@@ -600,10 +600,10 @@ public class AssemblyDirector: MonoBehaviour
 		}
 
 		// Set text to step title.
-		map.AssemblySteps.TryGetValue(stepNames[stepNo], out var assemblySteps);
-		if (assemblySteps != null && !String.IsNullOrEmpty(assemblySteps.Title))
+		map.AssemblySteps.TryGetValue(stepNames[stepNo], out var assemblyStep);
+		if (assemblyStep != null && !String.IsNullOrEmpty(assemblyStep.Title))
 		{
-			stepTitle.text = assemblySteps.Title;
+			stepTitle.text = assemblyStep.Title;
 		}
 		else
 		{
@@ -787,11 +787,11 @@ public class AssemblyDirector: MonoBehaviour
 							continue;
 						}
 
-						IEnumerator checkObjectVisibility = this.Async(
+						IEnumerator showObject = this.Async(
 							() => SetVisibility(obj.part, true)
 						);
 						tasks.Add(this.Chain(
-							checkObjectVisibility,
+							showObject,
 							transformCoroutine
 						));
 					}
