@@ -659,7 +659,7 @@ public class AssemblyDirector: MonoBehaviour
 
 		if (status != prevStatus)
 		{
-			stepsSlider.value = (float) this.stepNo;
+			stepsSlider.value = this.stepNo;
 
 			if (status == Status.ANIMATING)
 			{

@@ -146,7 +146,7 @@ public class GameObjectAnimation
 
         if (_rawIsolation != null)
         {
-            this.isolation = new Offset(_rawIsolation.Position, _rawIsolation.Orientation, (AnimationVector3)null);
+            this.isolation = new Offset(_rawIsolation.Position, _rawIsolation.Orientation, null);
         }
         this.isolation.ComputeAssemblyData();
     }
