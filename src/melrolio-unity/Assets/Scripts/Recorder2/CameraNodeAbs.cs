@@ -179,7 +179,7 @@ public abstract class CameraNodeAbs : SensorNodeAbs
                     // Encode into JPEG
                     try
                     {
-                        jpeg = ImageConversion.EncodeArrayToJPG(c32Frame, colorFormat, (uint)sizeFinal.width, (uint)sizeFinal.height, 0, (int)App.Settings.cameraJPEGQuality);
+                        jpeg = ImageConversion.EncodeArrayToJPG(c32Frame, colorFormat, (uint)sizeFinal.width, (uint)sizeFinal.height, 0, App.Settings.cameraJPEGQuality);
                     }
                     catch (Exception e)
                     {
