@@ -45,7 +45,6 @@ public abstract class SensorNodeAbs : MonoBehaviour
         if (!sensorInfo.gateStopwatch.IsRunning)
             return 0.0f;
         float newFrequency = 1000f / (float)sensorInfo.gateStopwatch.ElapsedMilliseconds;
-        float gateFrequency = sensorInfo.GetUpdatedFrequency(sensorInfo.gateFrequency, newFrequency);
-        return gateFrequency;
+        return sensorInfo.GetUpdatedFrequency(sensorInfo.gateFrequency, newFrequency);
     }
 }
