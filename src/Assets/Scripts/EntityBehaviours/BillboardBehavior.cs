@@ -47,8 +47,7 @@ public class BillboardBehavior : CollidableElement
             string k = string.Format("{0}/light_{1}", key, i);
             if (App.Settings.map.Lights.TryGetValue(k, out LightEntity le))
             {
-                Color c = Colors.GetColor(le.Color.Trim());
-                l.color = c;
+                l.color = Colors.GetColor(le.Color.Trim());
                 l.intensity = le.Intensity;
                 l.range = le.Range;
             }

@@ -28,8 +28,7 @@ public class StreetLightBehavior : CollidableElement
             if (App.Settings.map.Lights.ContainsKey(k))
             {
                 LightEntity le = App.Settings.map.Lights[k];
-                Color c = Colors.GetColor(le.Color.Trim());
-                l.color = c;
+                l.color = Colors.GetColor(le.Color.Trim());
                 l.intensity = le.Intensity;
                 l.range = le.Range;
             }
