@@ -31,12 +31,12 @@ public class Nature : MonoBehaviour
         adjustedTime -= Mathf.Floor(adjustedTime);
         adjustedTime *= 2;
 
-        // Normalize to range [thrRange[0], thrRange[1]]
+        // Normalize to range [bloomThrRange[0], bloomThrRange[1]]
         if(bloomEffect)
         {
             var diff = bloomThrRange[1] - bloomThrRange[0];
             float normalizedTime = 2 * (-adjustedTime + 0.5f);
-            float adjustedBloomThr = (bloomThrRange[1] - (1 * normalizedTime*diff));
+            float adjustedBloomThr = (bloomThrRange[1] - (normalizedTime*diff));
             bloomEffect.threshold.value = Mathf.Clamp(adjustedBloomThr, bloomThrRange[0], bloomThrRange[1]);
         }
     }
