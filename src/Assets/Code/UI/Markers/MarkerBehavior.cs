@@ -31,7 +31,7 @@ public class MarkerBehavior : MonoBehaviour {
         if (!this.needsRefresh) return;
         this.needsRefresh = false;
 
-        this.gameObject.transform.localScale = Vector3Extension.ToUnity(data.Scale);
+        this.gameObject.transform.localScale = data.Scale.ToUnity();
         
         foreach (var mesh in this.coloredMeshes) {
             mesh.material.color = data.Color;
