@@ -71,10 +71,10 @@ public class MessagePanelBehavior : MonoBehaviour
     {
         preText.text = request.PreMessage;
 
-        foreach (var t in request.Keystrokes)
+        foreach (var key in request.Keystrokes)
         {
-            var k = Instantiate(keystrokePrefab, keystrokesPanel);
-            k.GetComponent<KeystrokeIconBehavior>().keyCode = t;
+            var keystroke = Instantiate(keystrokePrefab, keystrokesPanel);
+            keystroke.GetComponent<KeystrokeIconBehavior>().keyCode = key;
         }
 
         postText.text = request.PostMessage;
