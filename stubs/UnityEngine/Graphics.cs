@@ -386,7 +386,8 @@ namespace UnityEngine.Rendering
             var target = output;
             Host.AtEndOfFrame(() =>
             {
-                bool created = target.IsCreated, failed = Host.failingReadbacks > 0 && Host.failingReadbacks-- > 0;
+                bool created = target.IsCreated, failed = Host.failingReadbacks > 0;
+                if (failed) Host.failingReadbacks--;
                 if (created && !failed) target.Clear();
                 callback(new AsyncGPUReadbackRequest { hasError = !created || failed, done = true });
             });
