@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: rendering, lights, meshes, textures and physics components for a
 // program with no renderer and no physics engine. A camera renders a blank frame; rays hit nothing;
-// a sphere touches only the ground; collision and trigger messages come only from the host (GameObject.SendMessage).
+// a sphere touches only the ground; collision and trigger messages come only from the host
+// (GameObject.SendMessage).
 using System;
 using System.Collections.Generic;
 using System.Linq;
